@@ -1,0 +1,9 @@
+namespace LanleLio
+{
+	public class MyClass
+	{
+		public MyClass()
+		{
+		}
+	}
+}
