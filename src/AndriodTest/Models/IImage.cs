@@ -1,0 +1,6 @@
+namespace LanleLio
+{
+	public interface IImage
+	{
+	}
+}
