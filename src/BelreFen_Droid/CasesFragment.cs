@@ -224,7 +224,7 @@ namespace LanleLio.Droid
 
                         if (contributor.InstitutionCode.ToUpper() == "2AMB4T5")
                         {
-                            baseUri = new Uri("https://partner-upload.example");
+                            baseUri = new Uri(System.Environment.GetEnvironmentVariable("GBDDC_PARTNER_URL") ?? "https://partner-upload.example");
                             endPoint = "/ubomi/api/Cases/UploadCase";
                         }
 

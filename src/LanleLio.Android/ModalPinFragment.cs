@@ -209,7 +209,7 @@ namespace LanleLio.Droid
                 }
 
                 // if no contributors are set up ask to register user
-                if (currentSelectedContributorGuid == Guid.Empty && currentSelectedContrbitorName == Resources.GetString(Resource.String.newContributorOptionDot))
+                if (currentSelectedContributorGuid == Guid.Empty && currentSelectedContrbitorName == Resources.GetString(Resource.String.newContributorOption))
                 {
                     Dismiss();
                     GlobalClass.CurrentContributor = new Contributor();

@@ -1193,7 +1193,7 @@ namespace LanleLio
             countries.Add(""); // blank row at start
             foreach (var ci in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
             {
-                var ri = new RegionInfo(ci.LCID);
+                var ri = new RegionInfo(ci.Name);
                 if (!countries.Contains(ri.EnglishName))
                     countries.Add(ri.EnglishName);
             }

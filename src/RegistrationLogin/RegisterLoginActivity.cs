@@ -4,7 +4,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Newtonsoft.Json;
-using DataCache;
 using Android.Content;
 using AndroidX.AppCompat.App;
 using AndroidX.Fragment.App;

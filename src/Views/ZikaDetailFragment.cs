@@ -14,7 +14,6 @@ using AndroidX.AppCompat.Widget;
 using System.Collections.Generic;
 using Android.Content;
 using System.Text;
-using LanleLio.LocalDB;
 using Android.Media;
 using Android.Net;
 using Android.Runtime;

@@ -123,12 +123,13 @@ namespace LanleLio.Droid
         }
 
         public static bool BuildUbomi => false;
+        public static bool BuildFennovo => false;
 
 
 
         public static string BaseWebApiURLDomain(string referencecode)
         {
-            return "https://dataapi.clinicsite.example";
+            return System.Environment.GetEnvironmentVariable("GBDDC_API_URL") ?? "https://dataapi.clinicsite.example";
         }
 
         public static string PREApiString(string referencecode)

@@ -6,7 +6,6 @@ using AndroidX.Fragment.App;
 using ImageViews.Photo;
 using Xamarin.Essentials;
 using Android.Widget;
-using LanleLio.Droid.SideMenu.RecordAndAppreciate;
 using Android.Views;
 using Newtonsoft.Json;
 using System.Threading.Tasks;

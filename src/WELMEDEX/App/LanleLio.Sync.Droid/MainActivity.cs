@@ -12,7 +12,6 @@ using AndroidX.Fragment.App;
 using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
-using LanleLio.Sync;
 using AndroidX.AppCompat.App;
 
 namespace LanleLio.Droid
@@ -96,6 +95,7 @@ namespace LanleLio.Droid
                     {
                         refreshValidCodes = true;
                         refreshICD = true;
+                        resetAppInfo = true;
                     }
                     else if (infoRefresh.DbVersion < 41)
                     {

@@ -280,7 +280,7 @@ namespace LanleLio.Droid
         {
             if (GlobalClass.EditingObservationLog != null)
             {
-                string icdCode = GlobalClass.EditingObservationLog.EditingIcdCode;
+                string icdCode = GlobalClass.EditingObservationLog.ICDCode;
             }
         }
     }

@@ -1,0 +1,4 @@
+namespace LanleLio.Droid
+{
+    public delegate void GoToNextStageDelegate(object passedInObject);
+}

@@ -1,0 +1,57 @@
+// Stand-in for Android.Net.Uri: a parsed URI string (scheme, path, host).
+namespace Android.Net
+{
+	public sealed class Uri : Java.Lang.Object
+	{
+		readonly string text;
+
+		Uri(string text)
+		{
+			this.text = text ?? "";
+		}
+
+		public static Uri Parse(string uriString)
+		{
+			return new Uri(uriString);
+		}
+
+		public static Uri FromFile(Java.IO.File file)
+		{
+			return new Uri("file://" + file.AbsolutePath);
+		}
+
+		System.Uri Parsed => System.Uri.TryCreate(text, System.UriKind.Absolute, out var u) ? u : null;
+
+		public string Scheme => Parsed?.Scheme;
+
+		public string Host => Parsed?.Host;
+
+		public string Path => Parsed != null ? System.Uri.UnescapeDataString(Parsed.AbsolutePath) : text;
+
+		public string Query => Parsed?.Query.TrimStart('?');
+
+		public string LastPathSegment
+		{
+			get
+			{
+				var path = Path?.TrimEnd('/');
+				return string.IsNullOrEmpty(path) ? null : path.Substring(path.LastIndexOf('/') + 1);
+			}
+		}
+
+		public override string ToString()
+		{
+			return text;
+		}
+
+		public override bool Equals(object obj)
+		{
+			return obj is Uri u && u.text == text;
+		}
+
+		public override int GetHashCode()
+		{
+			return text.GetHashCode();
+		}
+	}
+}

@@ -1,0 +1,166 @@
+// Stand-in for Android.Webkit: a WebView that records the URL it shows and follows links through its WebViewClient
+// (nothing is rendered).
+using Android.Content;
+using Android.Graphics;
+using Android.Views;
+
+namespace Android.Webkit
+{
+	public enum ClientError
+	{
+		Unknown = -1,
+		HostLookup = -2,
+		Connect = -6,
+		Timeout = -8,
+		FileNotFound = -14,
+	}
+
+	public interface IWebResourceRequest : Android.Runtime.IJavaObject
+	{
+		Android.Net.Uri Url { get; }
+
+		bool IsForMainFrame { get; }
+
+		bool HasGesture { get; }
+
+		string Method { get; }
+	}
+
+	internal sealed class WebResourceRequest : Java.Lang.Object, IWebResourceRequest
+	{
+		internal WebResourceRequest(string url)
+		{
+			Url = Android.Net.Uri.Parse(url);
+		}
+
+		public Android.Net.Uri Url { get; }
+
+		public bool IsForMainFrame => true;
+
+		public bool HasGesture => true;
+
+		public string Method => "GET";
+	}
+
+	public class WebSettings : Java.Lang.Object
+	{
+		public bool JavaScriptEnabled { get; set; }
+
+		public bool BuiltInZoomControls { get; set; }
+
+		public bool DisplayZoomControls { get; set; }
+
+		public bool DomStorageEnabled { get; set; }
+
+		public bool AllowFileAccess { get; set; } = true;
+
+		public bool LoadWithOverviewMode { get; set; }
+
+		public bool UseWideViewPort { get; set; }
+
+		public void SetSupportZoom(bool support)
+		{
+		}
+	}
+
+	public class WebViewClient : Java.Lang.Object
+	{
+		public virtual bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request)
+		{
+#pragma warning disable CS0618
+			return ShouldOverrideUrlLoading(view, request.Url.ToString());
+#pragma warning restore CS0618
+		}
+
+		[System.Obsolete("deprecated")]
+		public virtual bool ShouldOverrideUrlLoading(WebView view, string url)
+		{
+			return false;
+		}
+
+		public virtual void OnPageStarted(WebView view, string url, Bitmap favicon)
+		{
+		}
+
+		public virtual void OnPageFinished(WebView view, string url)
+		{
+		}
+
+		[System.Obsolete("deprecated")]
+		public virtual void OnReceivedError(WebView view, [Android.Runtime.GeneratedEnum] ClientError errorCode, string description, string failingUrl)
+		{
+		}
+	}
+
+	public class WebChromeClient : Java.Lang.Object
+	{
+	}
+
+	public class WebView : Android.Widget.FrameLayout
+	{
+		WebViewClient client;
+
+		public WebView(Context context) : base(context)
+		{
+		}
+
+		public WebSettings Settings { get; } = new WebSettings();
+
+		public string Url { get; private set; }
+
+		public string OriginalUrl => Url;
+
+		public void SetWebViewClient(WebViewClient value)
+		{
+			client = value;
+		}
+
+		public void SetWebChromeClient(WebChromeClient value)
+		{
+		}
+
+		public void LoadUrl(string url)
+		{
+			Url = url;
+			client?.OnPageStarted(this, url, null);
+			client?.OnPageFinished(this, url);
+		}
+
+		public void LoadData(string data, string mimeType, string encoding)
+		{
+			LoadUrl("data:" + mimeType);
+		}
+
+		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
+		{
+			LoadUrl(baseUrl);
+		}
+
+		public bool CanGoBack()
+		{
+			return false;
+		}
+
+		public void GoBack()
+		{
+		}
+
+		public void Reload()
+		{
+			LoadUrl(Url);
+		}
+
+		public void StopLoading()
+		{
+		}
+
+		// A link in the page is followed: the client may take it (true); otherwise the page is loaded here.
+		internal void FollowLink(string url)
+		{
+			var request = new WebResourceRequest(url);
+			if (client != null && client.ShouldOverrideUrlLoading(this, request))
+				return;
+			LoadUrl(url);
+		}
+	}
+}
