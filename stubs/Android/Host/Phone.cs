@@ -287,6 +287,14 @@ namespace AndroidHost
 				web.FollowLink(text);
 				return "";
 			}
+			if (view is ViewGroup group)
+			{
+				var row = VisibleViews(group).Select(v => v.View).OfType<TextView>().FirstOrDefault(t => Same(t.Text, text));
+				if (row == null)
+					return "error: " + idName + " has no text \"" + text + "\"";
+				row.PerformClick();
+				return "";
+			}
 			if (!(view is TextView tv))
 				return "error: " + idName + " is a " + view.GetType().Name + ", not a TextView or WebView";
 			var links = (tv.Spanned as Android.Text.SpannableString)?.Links().ToList() ?? new List<(Android.Text.Style.ClickableSpan, string)>();
@@ -530,7 +538,8 @@ namespace AndroidHost
 		}
 
 		// Visible views in tree order with their depth; of several fragment views in one container only the last
-		// (the one on top) is shown, as the pushed screen covers the one below.
+		// (the one on top) is shown, as the pushed screen covers the one below. In a FrameLayout or RelativeLayout
+		// the last child that shows a fragment (itself, or the container holding it) covers the children before it.
 		internal static IEnumerable<(View View, int Depth)> VisibleViews(View root)
 		{
 			if (root == null || root.Visibility != ViewStates.Visible)
@@ -549,6 +558,12 @@ namespace AndroidHost
 				var fragmentViews = children.Where(c => c.Owner != null).ToList();
 				if (fragmentViews.Count > 1)
 					children = children.Where(c => c.Owner == null || c == fragmentViews[fragmentViews.Count - 1]).ToList();
+				if (group is FrameLayout || group is RelativeLayout)
+				{
+					var cover = children.FindLastIndex(c => c.Owner != null || c is ViewGroup g && g.Children.Any(x => x.Owner != null && x.Visibility == ViewStates.Visible));
+					if (cover > 0)
+						children = children.Skip(cover).ToList();
+				}
 				for (var i = children.Count - 1; i >= 0; i--)
 					stack.Push((children[i], depth + 1));
 			}
