@@ -45,6 +45,18 @@ namespace LanleLio.Tests
 		}
 
 		[Fact]
+		public void ComingBackToTheBirthDefectsTabShowsTheFigure()
+		{
+			AddContributor("Ann", "3PMB4T7A");
+			Do("tap birthdefectsbtn", "touch newBornFigure 300 60");
+			LogIn(1);
+
+			Do("menu navigation_biology", "menu navigation_babies");
+
+			Assert.Contains("#newBornFigure", Screen);
+		}
+
+		[Fact]
 		public void SelectingMicrocephalyOpensTheMicrocephalyScreen()
 		{
 			AddContributor("Ann", "3PMB4T7A");

@@ -112,7 +112,7 @@ namespace LanleLio.Droid
                         {
                             birthDefectInstance = BirthDefectBabyView.NewInstance(b);
                         }
-                        fragment = birthDefectInstance;
+                        fragment = birthDefectBabyFragment;
                         tag = "BIRTHDEFECT";
                         break;
 
