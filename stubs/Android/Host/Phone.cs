@@ -586,6 +586,10 @@ namespace AndroidHost
 					break;
 				case Android.Webkit.WebView web:
 					parts.Add("url " + (web.Url ?? "(none)"));
+					if (web.Links == null)
+						parts.Add("[not found]");
+					else if (web.Url != null)
+						parts.Add(Quote(web.Title) + (web.Links.Count > 0 ? " links: " + string.Join(", ", web.Links.Select(Quote)) : ""));
 					break;
 				case ImageView image:
 					if (image.ImageResource != 0)
