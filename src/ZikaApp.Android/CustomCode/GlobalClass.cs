@@ -241,6 +241,7 @@ namespace LanleLio.Droid
             get
             {
                 string twoletterlang = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+                languageid = 1;
                 if (twoletterlang.ToLower() == "es")
                 {
                     languageid = 2;

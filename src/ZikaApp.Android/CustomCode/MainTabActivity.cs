@@ -52,6 +52,7 @@ namespace LanleLio.Droid
             bottomNavigation = FindViewById<BottomNavigationView>(Resource.Id.bottom_navigation_jz);
             bottomNavigation.ItemSelected += BottomNavigation_ItemSelected;
             var tabFragmentId = this.Intent.GetIntExtra(TABRESOURCE, Resource.Id.navigation_babies);
+            tabFragmentId = tabFragmentId switch { Resource.Id.syndromesTab or Resource.Id.syndromesFragment => Resource.Id.navigation_biology, Resource.Id.videosFragment => Resource.Id.navigation_activity, Resource.Id.menu_observation or Resource.Id.menu_zika_anomalies => Resource.Id.navigation_babies, _ => tabFragmentId };
             gotoZikaAnomalies = this.Intent.GetBooleanExtra(GOTOZIKAANOMALIES, false);
 
 
