@@ -17,15 +17,28 @@ namespace LanleLio.Droid
 
             SetContentView(Resource.Layout.activity_localwebview);
 
-            string title = Intent.GetStringExtra(PAGETITLE);
-            if (!string.IsNullOrEmpty(title))
-            {
-                Title = title;
-            }
-
             WebView browser = FindViewById<WebView>(Resource.Id.localwebview);
             browser.Settings.JavaScriptEnabled = true;
+            browser.SetWebViewClient(new TitleWebViewClient(this, Intent.GetStringExtra(PAGETITLE)));
             browser.LoadUrl(Intent.GetStringExtra(PAGETOOPEN));
+        }
+
+        // The title the caller gave, else the page's own title
+        class TitleWebViewClient : WebViewClient
+        {
+            readonly LocalWebviewActivity activity;
+            readonly string title;
+
+            public TitleWebViewClient(LocalWebviewActivity activity, string title)
+            {
+                this.activity = activity;
+                this.title = title;
+            }
+
+            public override void OnPageFinished(WebView view, string url)
+            {
+                activity.Title = string.IsNullOrEmpty(title) ? view.Title : title;
+            }
         }
     }
 }

@@ -21,6 +21,7 @@ namespace LanleLio.Droid
             var view = inflater.Inflate(Resource.Layout.video_player, container, false);
 
             VideoInfo video = JsonConvert.DeserializeObject<VideoInfo>(Arguments.GetString(VIDEOMODEL));
+            view.FindViewById<TextView>(Resource.Id.videoTitle).Text = video.Title;
             VideoView videoView = view.FindViewById<VideoView>(Resource.Id.videoView);
             videoView.SetVideoPath(System.IO.Path.Combine(SharedDB.VideoLocation, video.LocalFileName));
             videoView.Start();
