@@ -153,7 +153,7 @@ namespace AndroidHost
 				}
 				case "pick":
 				{
-					var (view, error) = Find(Arg(0), 0);
+					var (view, error) = Find(Arg(0), int.TryParse(Arg(2), out var k) ? k : 0);
 					if (view == null)
 						return error;
 					if (!(view is AbsSpinner spinner))
@@ -190,6 +190,8 @@ namespace AndroidHost
 			if (idName == null)
 				return "error: tap needs a view id";
 			var (view, error) = Find(idName, n is int k && !IsList(idName) ? k : 0);
+			if (view == null && n is int c && Find(idName, 0).View is ViewGroup items && c < items.ChildCount)
+				view = items.GetChildAt(c);
 			if (view == null)
 				return error;
 			if (n is int index && view is AbsListView list)
