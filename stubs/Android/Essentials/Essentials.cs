@@ -42,7 +42,22 @@ namespace Xamarin.Essentials
 
 		public Task<Stream> OpenReadAsync()
 		{
-			return Task.FromResult<Stream>(File.OpenRead(FullPath));
+			return Task.FromResult<Stream>(new LocalFileStream(FullPath));
+		}
+
+		// The captured file is local: copying it is done when the copy returns, so the input that asked for it ends
+		// with the app's work done (the looper cannot see a task nobody awaits).
+		sealed class LocalFileStream : FileStream
+		{
+			public LocalFileStream(string path) : base(path, FileMode.Open, FileAccess.Read)
+			{
+			}
+
+			public override Task CopyToAsync(Stream destination, int bufferSize, System.Threading.CancellationToken cancellationToken)
+			{
+				CopyTo(destination, bufferSize);
+				return Task.CompletedTask;
+			}
 		}
 
 		static string ContentTypeOf(string path)

@@ -131,12 +131,12 @@ namespace Android.Graphics
 
 		public static Task<Bitmap> DecodeByteArrayAsync(byte[] data, int offset, int length)
 		{
-			return Task.Run(() => DecodeByteArray(data, offset, length, null));
+			return Task.FromResult(DecodeByteArray(data, offset, length, null));
 		}
 
 		public static Task<Bitmap> DecodeByteArrayAsync(byte[] data, int offset, int length, Options opts)
 		{
-			return Task.Run(() => DecodeByteArray(data, offset, length, opts));
+			return Task.FromResult(DecodeByteArray(data, offset, length, opts));
 		}
 
 		public static Bitmap DecodeStream(Stream stream)
