@@ -1956,7 +1956,7 @@ namespace LanleLio.Droid
                 GlobalClass.CurrentCase = currentCase;
 
                 GlobalClass.CurrentCase.InitialCaseRecording = false;
-                mainActivity.PutExtra(MainTabActivity.TABRESOURCE, Resource.Id.navigation_babies);
+                mainActivity.PutExtra(MainTabActivity.TABRESOURCE, Resource.Id.menu_observation);
                 StartActivity(mainActivity);
 
 
@@ -2494,7 +2494,7 @@ namespace LanleLio.Droid
             }
             else
             {
-                mainActivity.PutExtra(MainTabActivity.TABRESOURCE, Resource.Id.navigation_babies);
+                mainActivity.PutExtra(MainTabActivity.TABRESOURCE, Resource.Id.menu_observation);
             }
 
             StartActivity(mainActivity);
