@@ -15,6 +15,11 @@ namespace LanleLio.Tests
 		protected AppTest()
 		{
 			Environment.SetEnvironmentVariable("GBDDC_API_URL", Server.Url);
+			// A new start of the app is a new process: nobody logged in, no case in hand, no camera file.
+			GlobalClass.CurrentContributor = new Contributor();
+			GlobalClass.CurrentCase = new Cases();
+			GlobalClass.EditingObservationLog = new ObservationLog();
+			Device.CameraFile = null;
 			Phone.Start();
 		}
 

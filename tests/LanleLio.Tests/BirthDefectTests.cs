@@ -7,10 +7,8 @@ namespace LanleLio.Tests
 {
 	public class BirthDefectTests : AppTest
 	{
-		// A fresh launch starts logged out: the app's statics outlive Phone.Start here, a phone's process would not.
 		public BirthDefectTests()
 		{
-			GlobalClass.CurrentContributor = new Contributor();
 			Do("dialog Cancel");
 		}
 

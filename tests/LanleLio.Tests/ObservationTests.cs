@@ -11,13 +11,8 @@ namespace LanleLio.Tests
 {
 	public class ObservationTests : AppTest
 	{
-		// A fresh launch starts logged out with no case in hand: the app's statics outlive Phone.Start here.
 		public ObservationTests()
 		{
-			GlobalClass.CurrentContributor = new Contributor();
-			GlobalClass.CurrentCase = new Cases();
-			GlobalClass.EditingObservationLog = new ObservationLog();
-			Device.CameraFile = null;
 			Do("dialog Cancel");
 		}
 

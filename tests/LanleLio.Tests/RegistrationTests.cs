@@ -16,13 +16,6 @@ namespace LanleLio.Tests
 			Do("dialog Cancel");
 		}
 
-		// The next test is a new start of the app: nobody is logged in.
-		public override void Dispose()
-		{
-			GlobalClass.CurrentContributor = new Contributor();
-			base.Dispose();
-		}
-
 		// Register/Login → register new contributor → the whole form, up to (not including) the Register button.
 		static void FillRegistration(string name, string pin = "1234", int centre = 1)
 		{

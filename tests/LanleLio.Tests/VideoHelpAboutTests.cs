@@ -12,12 +12,6 @@ namespace LanleLio.Tests
 {
 	public class VideoHelpAboutTests : AppTest
 	{
-		public VideoHelpAboutTests()
-		{
-			// A fresh launch is logged out.
-			GlobalClass.CurrentContributor = new Contributor();
-		}
-
 		// Videos.json names the README's server address; here the server runs on a free port.
 		static void PointVideosAt(string url)
 		{
