@@ -262,6 +262,7 @@ namespace LanleLio.Droid
             mTermTypeSpinner.SetSelection(termTypeAdapter.GetPosition(currentCase.TermType));
             mReference.Text = currentCase.CaseReference;
             mAge.Text = string.IsNullOrEmpty(currentCase.CaseReference) ? "" : currentCase.AgeInDays.ToString();
+            mStandardSexOfBabySpinner.SetSelection(((ArrayAdapter)mStandardSexOfBabySpinner.Adapter).GetPosition(currentCase.Gender));
 
         }
 
