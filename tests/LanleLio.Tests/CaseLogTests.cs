@@ -16,7 +16,6 @@ namespace LanleLio.Tests
 		public CaseLogTests()
 		{
 			Environment.SetEnvironmentVariable("GBDDC_PARTNER_URL", Server.Url);
-			GlobalClass.CurrentContributor = new Contributor();
 			Do("dialog Cancel");
 		}
 
