@@ -179,8 +179,8 @@ namespace Android.Text
 			var result = new SpannableString(trimmed);
 			foreach (var link in links)
 			{
-				if (link.End <= trimmed.Length)
-					result.SetSpan(new Style.URLSpan(link.Url), link.Start, link.End, SpanTypes.ExclusiveExclusive);
+				if (link.Start < trimmed.Length)
+					result.SetSpan(new Style.URLSpan(link.Url), link.Start, Math.Min(link.End, trimmed.Length), SpanTypes.ExclusiveExclusive);
 			}
 			return result;
 		}

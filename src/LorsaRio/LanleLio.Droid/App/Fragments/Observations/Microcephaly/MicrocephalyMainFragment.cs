@@ -169,7 +169,7 @@ namespace LanleLio.Droid
             rfrencesSpannable.SetSpan(new MyClickableSpan(this, "SYNDROMES"), start1Position, end1Position, Android.Text.SpanTypes.ExclusiveExclusive);
             rfrencesSpannable.SetSpan(new MyClickableSpan(this, "IDZikaSyndrome"), start2Position, end2Position, Android.Text.SpanTypes.ExclusiveExclusive);
             rfrencesSpannable.SetSpan(new MyClickableSpan(this, "IDP35.0"), start3Position, end3Position, Android.Text.SpanTypes.ExclusiveExclusive);
-            rfrencesSpannable.SetSpan(new MyClickableSpan(this, "IPD35.8-P37.8"), start4Position, end4Position, Android.Text.SpanTypes.ExclusiveExclusive);
+            rfrencesSpannable.SetSpan(new MyClickableSpan(this, "IDP35.8-P37.8"), start4Position, end4Position, Android.Text.SpanTypes.ExclusiveExclusive);
             rfrencesSpannable.SetSpan(new MyClickableSpan(this, "ID90"), start5Position, end5Position, Android.Text.SpanTypes.ExclusiveExclusive);
             rfrencesSpannable.SetSpan(new MyClickableSpan(this, "ID86.0"), start6Position, end6Position, Android.Text.SpanTypes.ExclusiveExclusive);
             rfrencesSpannable.SetSpan(new MyClickableSpan(this, "IDP37.1"), start7Position, end7Position, Android.Text.SpanTypes.ExclusiveExclusive);
@@ -217,6 +217,7 @@ namespace LanleLio.Droid
 
                     var pinModal = ModalPinFragment.NewInstance();
                     pinModal.goToNextStageCallback = goToNextStage;
+                    pinModal.PassedInObject = iCDImage;
                     pinModal.Show(fragTrans, "dialog");
                 }
             };
@@ -621,7 +622,7 @@ namespace LanleLio.Droid
                         double headCircumference = 0.0;
                         if (int.TryParse(mHeadMeasurement1.Text, out mainPart) && int.TryParse(mHeadMeasurement2.Text, out decimalPart))
                         {
-                            headCircumference = mainPart + decimalPart / 100;
+                            headCircumference = mainPart + decimalPart / Math.Pow(10, mHeadMeasurement2.Text.Length);
 
                             string sex = "";
                             if (mSexOfBaby.SelectedItem != null)
