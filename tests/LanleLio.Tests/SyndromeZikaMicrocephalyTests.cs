@@ -9,8 +9,6 @@ namespace LanleLio.Tests
 	{
 		public SyndromeZikaMicrocephalyTests()
 		{
-			// A fresh launch starts logged out (the idle timeout); the test process keeps the app's statics.
-			GlobalClass.CurrentContributor = new Contributor();
 			Do("dialog Cancel", "tap birthdefectsbtn", "menu navigation_biology");
 		}
 
