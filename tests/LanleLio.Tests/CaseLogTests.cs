@@ -73,13 +73,18 @@ namespace LanleLio.Tests
 			AddCase(ann, "A3", 0, "Q05");
 			AddCase(bob, "B1", 0, "Q02");
 
+			var tz = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "America/Sao_Paulo");
+			TimeZoneInfo.ClearCachedData();
 			OpenCaseLog();
 			var screen = Screen;
+			Environment.SetEnvironmentVariable("TZ", tz);
+			TimeZoneInfo.ClearCachedData();
 			Assert.Contains("== CasesActivity", screen);
 			Assert.Contains("TextView #caseReference \"A1\"", screen);
 			Assert.Contains("TextView #icdcodesLbl \"Q02, Q03.9\"", screen);
 			Assert.DoesNotContain("\"B1\"", screen);
-			Assert.Contains("TextView #dateLbl \"" + DateTime.SpecifyKind(Db.GetCase("A1").CaseDate, DateTimeKind.Utc).ToLocalTime() + "\"", screen);
+			Assert.Contains("TextView #dateLbl \"" + Db.GetCase("A1").CaseDate.AddHours(-3) + "\"", screen);
 
 			Do("tap caseSelectorChkBox 0", "tap caseSelectorChkBox 1", "tap optionsButton", "menu deleteDataOption");
 			Assert.Equal(new[] { "A3" }, Db.GetCases(ann.LocalContributorUUID).Select(k => k.CaseReference));
