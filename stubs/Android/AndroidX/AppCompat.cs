@@ -2,7 +2,6 @@
 // AndroidX/Material namespaces the app only imports (RecyclerView, CoordinatorLayout, Tabs, Badge).
 using System;
 using Android.Content;
-using Android.Views;
 
 namespace AndroidX.AppCompat.App
 {
@@ -12,27 +11,14 @@ namespace AndroidX.AppCompat.App
 
 		public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar)
 		{
-			SupportActionBar = new ActionBar(toolbar);
+			SupportActionBar = new ActionBar();
 		}
 	}
 
 	public class ActionBar : Java.Lang.Object
 	{
-		readonly AndroidX.AppCompat.Widget.Toolbar toolbar;
-
-		internal ActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar)
+		internal ActionBar()
 		{
-			this.toolbar = toolbar;
-		}
-
-		public string Title
-		{
-			get => toolbar?.Title;
-			set
-			{
-				if (toolbar != null)
-					toolbar.Title = value;
-			}
 		}
 
 		public void SetDisplayHomeAsUpEnabled(bool value)
@@ -40,18 +26,6 @@ namespace AndroidX.AppCompat.App
 		}
 
 		public void SetHomeButtonEnabled(bool value)
-		{
-		}
-
-		public void SetDisplayShowTitleEnabled(bool value)
-		{
-		}
-
-		public void Hide()
-		{
-		}
-
-		public void Show()
 		{
 		}
 	}
@@ -62,11 +36,6 @@ namespace AndroidX.AppCompat.App
 		{
 		}
 
-		public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
-		{
-			SetButton(this, whichButton, text, handler);
-		}
-
 		public class Builder : Java.Lang.Object
 		{
 			readonly AlertDialog dialog;
@@ -75,8 +44,6 @@ namespace AndroidX.AppCompat.App
 			{
 				dialog = new AlertDialog(context);
 			}
-
-			public Context Context => dialog.Context;
 
 			public Builder SetTitle(string title)
 			{
@@ -128,36 +95,6 @@ namespace AndroidX.AppCompat.App
 				return this;
 			}
 
-			public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler)
-			{
-				return SetNeutralButton(dialog.Context.GetString(textId), handler);
-			}
-
-			public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
-			{
-				dialog.Items = items;
-				dialog.ItemHandler = handler;
-				return this;
-			}
-
-			public Builder SetView(global::Android.Views.View view)
-			{
-				dialog.SetView(view);
-				return this;
-			}
-
-			public Builder SetView(int layoutResId)
-			{
-				dialog.SetView(LayoutInflater.From(dialog.Context).Inflate(layoutResId, null, false));
-				return this;
-			}
-
-			public Builder SetCancelable(bool cancelable)
-			{
-				dialog.SetCancelable(cancelable);
-				return this;
-			}
-
 			public AlertDialog Create()
 			{
 				return dialog;
@@ -181,38 +118,27 @@ namespace AndroidX.AppCompat.Widget
 		}
 
 		public string Title { get; set; }
-
-		public string Subtitle { get; set; }
 	}
 }
 
 namespace AndroidX.RecyclerView.Widget
 {
-	public class RecyclerView : Android.Views.ViewGroup
+	public class RecyclerView : Java.Lang.Object
 	{
-		public RecyclerView(Context context) : base(context)
-		{
-		}
 	}
 }
 
 namespace AndroidX.CoordinatorLayout.Widget
 {
-	public class CoordinatorLayout : Android.Views.ViewGroup
+	public class CoordinatorLayout : Java.Lang.Object
 	{
-		public CoordinatorLayout(Context context) : base(context)
-		{
-		}
 	}
 }
 
 namespace Google.Android.Material.Tabs
 {
-	public class TabLayout : global::Android.Widget.HorizontalScrollView
+	public class TabLayout : Java.Lang.Object
 	{
-		public TabLayout(Context context) : base(context)
-		{
-		}
 	}
 }
 

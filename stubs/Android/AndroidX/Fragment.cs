@@ -22,11 +22,6 @@ namespace AndroidX.Core.App
 		{
 			return false;
 		}
-
-		public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
-		{
-			activity.RequestPermissions(permissions, requestCode);
-		}
 	}
 }
 
@@ -44,11 +39,6 @@ namespace AndroidX.Core.Content
 		public static Permission CheckSelfPermission(Context context, string permission)
 		{
 			return Permission.Granted;
-		}
-
-		public static Android.Graphics.Color GetColor(Context context, int id)
-		{
-			return Android.Graphics.Color.Rgb(0, 0, 0);
 		}
 	}
 }
@@ -110,8 +100,6 @@ namespace AndroidX.Fragment.App
 
 	public class Fragment : Java.Lang.Object
 	{
-		FragmentManager children;
-
 		public Bundle Arguments { get; set; }
 
 		public FragmentActivity Activity { get; internal set; }
@@ -122,35 +110,15 @@ namespace AndroidX.Fragment.App
 
 		public FragmentManager FragmentManager { get; internal set; }
 
-		public FragmentManager ParentFragmentManager => FragmentManager;
-
-		public FragmentManager ChildFragmentManager => children ??= new FragmentManager(Activity, this);
-
-		public Fragment ParentFragment => FragmentManager?.ParentFragment;
-
 		public View View { get; internal set; }
 
 		public string Tag { get; internal set; }
 
-		public int Id => ContainerId;
-
 		public bool RetainInstance { get; set; }
-
-		public bool HasOptionsMenu { get; private set; }
-
-		public bool IsAdded => FragmentManager != null && FragmentManager.Added.Contains(this);
 
 		public bool IsHidden { get; internal set; }
 
-		public bool IsVisible => IsAdded && !IsHidden && View != null && View.Visibility == ViewStates.Visible;
-
-		public bool IsResumed => State == LifeState.Resumed;
-
 		public bool IsRemoving { get; internal set; }
-
-		public bool IsDetached => false;
-
-		public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
 
 		internal int ContainerId { get; set; }
 
@@ -163,27 +131,12 @@ namespace AndroidX.Fragment.App
 			return Activity ?? throw new Java.Lang.IllegalStateException("Fragment " + GetType().Name + " not attached to an activity.");
 		}
 
-		public Context RequireContext()
-		{
-			return RequireActivity();
-		}
-
 		public string GetString(int resId)
 		{
 			return Resources.GetString(resId);
 		}
 
-		public void SetHasOptionsMenu(bool value)
-		{
-			HasOptionsMenu = value;
-		}
-
 		public void StartActivity(Intent intent)
-		{
-			RequireActivity().StartActivity(intent);
-		}
-
-		public void StartActivityForResult(Intent intent, int requestCode)
 		{
 			RequireActivity().StartActivity(intent);
 		}
@@ -268,15 +221,6 @@ namespace AndroidX.Fragment.App
 		{
 		}
 
-		public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
-		{
-		}
-
-		public virtual bool OnOptionsItemSelected(IMenuItem item)
-		{
-			return false;
-		}
-
 		// The view is made; a dialog fragment shows it in its dialog.
 		internal virtual void ViewCreated(ViewGroup container)
 		{
@@ -306,22 +250,10 @@ namespace AndroidX.Fragment.App
 
 		public bool ShowsDialog { get; set; } = true;
 
-		public const int StyleNormal = 0;
-		public const int StyleNoTitle = 1;
-
-		public void SetStyle(int style, int theme)
-		{
-		}
-
 		public void Show(FragmentTransaction transaction, string tag)
 		{
 			transaction.Add(this, tag);
 			transaction.Commit();
-		}
-
-		public void Show(FragmentManager manager, string tag)
-		{
-			Show(manager.BeginTransaction(), tag);
 		}
 
 		public virtual void Dismiss()
@@ -332,11 +264,6 @@ namespace AndroidX.Fragment.App
 				IsRemoving = true;
 				FragmentManager.BeginTransaction().Remove(this).CommitAllowingStateLoss();
 			}
-		}
-
-		public void DismissAllowingStateLoss()
-		{
-			Dismiss();
 		}
 
 		public virtual Dialog OnCreateDialog(Bundle savedInstanceState)
@@ -407,10 +334,6 @@ namespace AndroidX.Fragment.App
 
 		internal Fragment ParentFragment { get; }
 
-		internal FragmentActivity Host => host;
-
-		public IList<Fragment> Fragments => Added.ToList();
-
 		public int BackStackEntryCount => backStack.Count;
 
 		public FragmentTransaction BeginTransaction()
@@ -425,22 +348,12 @@ namespace AndroidX.Fragment.App
 			return Added.LastOrDefault(f => f.Tag == tag) ?? retained.LastOrDefault(f => f.Tag == tag);
 		}
 
-		public Fragment FindFragmentById(int id)
-		{
-			return Added.LastOrDefault(f => f.ContainerId == id) ?? retained.LastOrDefault(f => f.ContainerId == id);
-		}
-
 		public IBackStackEntry GetBackStackEntryAt(int index)
 		{
 			return backStack[index];
 		}
 
 		public void PopBackStack()
-		{
-			Enqueue(null);
-		}
-
-		public void PopBackStack(string name, int flags)
 		{
 			Enqueue(null);
 		}
@@ -708,8 +621,6 @@ namespace AndroidX.Fragment.App
 		public interface IBackStackEntry : Android.Runtime.IJavaObject
 		{
 			int Id { get; }
-
-			string Name { get; }
 		}
 	}
 
@@ -791,42 +702,10 @@ namespace AndroidX.Fragment.App
 			return this;
 		}
 
-		public FragmentTransaction Hide(Fragment fragment)
-		{
-			Ops.Add(new Op { Kind = OpKind.Hide, Fragment = fragment });
-			return this;
-		}
-
-		public FragmentTransaction Show(Fragment fragment)
-		{
-			Ops.Add(new Op { Kind = OpKind.Show, Fragment = fragment });
-			return this;
-		}
-
 		public FragmentTransaction AddToBackStack(string name)
 		{
 			OnBackStack = true;
 			Name = name;
-			return this;
-		}
-
-		public FragmentTransaction SetTransition(int transit)
-		{
-			return this;
-		}
-
-		public FragmentTransaction SetCustomAnimations(int enter, int exit)
-		{
-			return this;
-		}
-
-		public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit)
-		{
-			return this;
-		}
-
-		public FragmentTransaction SetReorderingAllowed(bool allowed)
-		{
 			return this;
 		}
 
@@ -841,12 +720,6 @@ namespace AndroidX.Fragment.App
 		public int CommitAllowingStateLoss()
 		{
 			return Commit();
-		}
-
-		public void CommitNow()
-		{
-			Commit();
-			manager.ExecutePendingTransactions();
 		}
 	}
 }

@@ -35,25 +35,13 @@ namespace Android.App
 
 		public string Icon { get; set; }
 
-		public string Theme { get; set; }
-
-		public string Name { get; set; }
-
 		public ScreenOrientation ScreenOrientation { get; set; }
 
 		public LaunchMode LaunchMode { get; set; }
-
-		public ConfigChanges ConfigurationChanges { get; set; }
-
-		public bool NoHistory { get; set; }
-
-		public bool Exported { get; set; }
 	}
 
 	public enum Result
 	{
-		Canceled = 0,
-		FirstUser = 1,
 		Ok = -1,
 	}
 
@@ -90,34 +78,16 @@ namespace Android.App
 
 		public Application Application => Application.Instance;
 
-		public override Context ApplicationContext => Application.Instance;
-
 		public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-
-		public virtual MenuInflater MenuInflater => new MenuInflater(this);
 
 		public FragmentManager FragmentManager { get; } = new FragmentManager();
 
 		public bool IsFinishing { get; internal set; }
 
-		public bool IsDestroyed => State == LifeState.Destroyed;
-
-		public Window Window { get; } = new Window();
-
-		public IWindowManager WindowManager { get; } = new WindowManagerImpl();
-
-		public View CurrentFocus => null;
-
 		public void SetContentView(int layoutResID)
 		{
 			decor.RemoveAllViews();
 			LayoutInflater.Inflate(layoutResID, decor, true);
-		}
-
-		public void SetContentView(View view)
-		{
-			decor.RemoveAllViews();
-			decor.AddView(view);
 		}
 
 		public View FindViewById(int id)
@@ -143,26 +113,6 @@ namespace Android.App
 		public virtual void OnBackPressed()
 		{
 			Finish();
-		}
-
-		public void StartActivityForResult(Intent intent, int requestCode)
-		{
-			StartActivity(intent);
-		}
-
-		public void RequestPermissions(string[] permissions, int requestCode)
-		{
-			var results = Array.ConvertAll(permissions, p => Permission.Granted);
-			AndroidHost.Looper.Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
-		}
-
-		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults)
-		{
-		}
-
-		public bool ShouldShowRequestPermissionRationale(string permission)
-		{
-			return false;
 		}
 
 		protected virtual void OnCreate(Bundle savedInstanceState)
@@ -195,24 +145,6 @@ namespace Android.App
 
 		public virtual void OnLowMemory()
 		{
-		}
-
-		protected virtual void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data)
-		{
-		}
-
-		protected virtual void OnSaveInstanceState(Bundle outState)
-		{
-		}
-
-		public virtual bool OnCreateOptionsMenu(IMenu menu)
-		{
-			return false;
-		}
-
-		public virtual bool OnOptionsItemSelected(IMenuItem item)
-		{
-			return false;
 		}
 
 		internal virtual void PerformCreate()
@@ -252,12 +184,6 @@ namespace Android.App
 			OnDestroy();
 			State = LifeState.Destroyed;
 		}
-
-		// The back stack of the support library's fragment manager, where there is one.
-		internal virtual bool PopFragmentBackStack()
-		{
-			return false;
-		}
 	}
 
 	// Stand-in for the platform's legacy android.app.FragmentManager, which this app never fills.
@@ -272,24 +198,11 @@ namespace Android.App
 
 	public class ActionBar : Java.Lang.Object
 	{
-		public string Title { get; set; }
-
-		public void SetDisplayHomeAsUpEnabled(bool value)
-		{
-		}
-
-		public void SetHomeButtonEnabled(bool value)
-		{
-		}
 	}
 
 	public enum NotificationImportance
 	{
-		None = 0,
-		Min = 1,
-		Low = 2,
 		Default = 3,
-		High = 4,
 	}
 
 	public class NotificationChannel : Java.Lang.Object
@@ -330,8 +243,6 @@ namespace Android.Provider
 	public static class MediaStore
 	{
 		public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
-		public const string ActionVideoCapture = "android.media.action.VIDEO_CAPTURE";
-		public const string ExtraOutput = "output";
 	}
 
 	public static class ContactsContract

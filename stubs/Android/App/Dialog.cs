@@ -32,8 +32,6 @@ namespace Android.App
 
 		public bool Cancelable { get; private set; } = true;
 
-		public Window Window { get; } = new Window();
-
 		public event EventHandler DismissEvent;
 
 		public event EventHandler CancelEvent;
@@ -45,39 +43,9 @@ namespace Android.App
 		// The dialog fragment that shows this dialog, if any.
 		internal AndroidX.Fragment.App.DialogFragment Fragment { get; set; }
 
-		public void SetTitle(string title)
-		{
-			Title = title;
-		}
-
-		public void SetMessage(string message)
-		{
-			Message = message;
-		}
-
 		public void SetContentView(View view)
 		{
 			content = view;
-		}
-
-		public void SetContentView(int layoutResId)
-		{
-			content = LayoutInflater.From(Context).Inflate(layoutResId, null, false);
-		}
-
-		public void SetView(View view)
-		{
-			content = view;
-		}
-
-		public View FindViewById(int id)
-		{
-			return content?.FindViewById(id);
-		}
-
-		public T FindViewById<T>(int id) where T : View
-		{
-			return (T)FindViewById(id);
 		}
 
 		public void SetCancelable(bool value)
@@ -96,11 +64,6 @@ namespace Android.App
 			IsShowing = true;
 			AndroidHost.Phone.ShowDialog(this);
 			ShowEvent?.Invoke(this, EventArgs.Empty);
-		}
-
-		public void Hide()
-		{
-			Dismiss();
 		}
 
 		public virtual void Dismiss()
@@ -158,11 +121,6 @@ namespace Android.App
 		{
 		}
 
-		public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
-		{
-			SetButton(this, whichButton, text, handler);
-		}
-
 		public class Builder : Java.Lang.Object
 		{
 			readonly AlertDialog dialog;
@@ -172,17 +130,10 @@ namespace Android.App
 				dialog = new AlertDialog(context);
 			}
 
-			public Context Context => dialog.Context;
-
 			public Builder SetTitle(string title)
 			{
 				dialog.Title = title;
 				return this;
-			}
-
-			public Builder SetTitle(int titleId)
-			{
-				return SetTitle(dialog.Context.GetString(titleId));
 			}
 
 			public Builder SetMessage(string message)
@@ -191,20 +142,10 @@ namespace Android.App
 				return this;
 			}
 
-			public Builder SetMessage(int messageId)
-			{
-				return SetMessage(dialog.Context.GetString(messageId));
-			}
-
 			public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
 			{
 				SetButton(dialog, ButtonPositive, text, handler);
 				return this;
-			}
-
-			public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler)
-			{
-				return SetPositiveButton(dialog.Context.GetString(textId), handler);
 			}
 
 			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
@@ -213,49 +154,8 @@ namespace Android.App
 				return this;
 			}
 
-			public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler)
-			{
-				return SetNegativeButton(dialog.Context.GetString(textId), handler);
-			}
-
-			public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler)
-			{
-				SetButton(dialog, ButtonNeutral, text, handler);
-				return this;
-			}
-
-			public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler)
-			{
-				return SetNeutralButton(dialog.Context.GetString(textId), handler);
-			}
-
-			public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
-			{
-				dialog.Items = items;
-				dialog.ItemHandler = handler;
-				return this;
-			}
-
-			public Builder SetView(View view)
-			{
-				dialog.SetView(view);
-				return this;
-			}
-
-			public Builder SetCancelable(bool cancelable)
-			{
-				dialog.SetCancelable(cancelable);
-				return this;
-			}
-
 			public AlertDialog Create()
 			{
-				return dialog;
-			}
-
-			public AlertDialog Show()
-			{
-				dialog.Show();
 				return dialog;
 			}
 		}

@@ -10,7 +10,6 @@ namespace Android.Content
 	public abstract class Context : Java.Lang.Object
 	{
 		public const string InputMethodService = "input_method";
-		public const string WindowService = "window";
 
 		public virtual Resources Resources => Resources.Instance;
 
@@ -20,16 +19,9 @@ namespace Android.Content
 
 		public virtual PackageManager PackageManager => PackageManager.Instance;
 
-		public virtual Context ApplicationContext => Android.App.Application.Context;
-
 		public string GetString(int resId)
 		{
 			return Resources.GetString(resId);
-		}
-
-		public string GetString(int resId, params Java.Lang.Object[] formatArgs)
-		{
-			return Resources.GetString(resId, formatArgs);
 		}
 
 		public virtual void StartActivity(Intent intent)
@@ -58,9 +50,6 @@ namespace Android.Content
 
 	public interface IDialogInterface : Android.Runtime.IJavaObject
 	{
-		void Dismiss();
-
-		void Cancel();
 	}
 
 	public class DialogClickEventArgs : EventArgs
@@ -76,26 +65,16 @@ namespace Android.Content
 	[Flags]
 	public enum ActivityFlags
 	{
-		NewTask = 0x10000000,
 		ClearTop = 0x04000000,
 		SingleTop = 0x20000000,
-		ClearTask = 0x00008000,
-		NoHistory = 0x40000000,
-		GrantReadUriPermission = 1,
 	}
 
 	public class Intent : Java.Lang.Object
 	{
 		public const string ActionView = "android.intent.action.VIEW";
-		public const string ActionSend = "android.intent.action.SEND";
 		public const string ActionChooser = "android.intent.action.CHOOSER";
 		public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
-		public const string ExtraIntent = "android.intent.extra.INTENT";
 		public const string ExtraTitle = "android.intent.extra.TITLE";
-
-		public Intent()
-		{
-		}
 
 		public Intent(Context packageContext, Type type)
 		{
@@ -105,12 +84,6 @@ namespace Android.Content
 		public Intent(string action)
 		{
 			Action = action;
-		}
-
-		public Intent(string action, Android.Net.Uri uri)
-		{
-			Action = action;
-			Data = uri;
 		}
 
 		public Type Component { get; set; }
@@ -131,21 +104,9 @@ namespace Android.Content
 			return this;
 		}
 
-		public Intent SetAction(string action)
-		{
-			Action = action;
-			return this;
-		}
-
 		public Intent AddFlags(ActivityFlags flags)
 		{
 			Flags |= flags;
-			return this;
-		}
-
-		public Intent SetFlags(ActivityFlags flags)
-		{
-			Flags = flags;
 			return this;
 		}
 
@@ -167,24 +128,6 @@ namespace Android.Content
 			return this;
 		}
 
-		public Intent PutExtra(string name, long value)
-		{
-			Extras.PutLong(name, value);
-			return this;
-		}
-
-		public Intent PutExtra(string name, double value)
-		{
-			Extras.PutDouble(name, value);
-			return this;
-		}
-
-		public Intent PutExtras(Bundle extras)
-		{
-			Extras.PutAll(extras);
-			return this;
-		}
-
 		public string GetStringExtra(string name)
 		{
 			return Extras.GetString(name);
@@ -203,16 +146,6 @@ namespace Android.Content
 		public long GetLongExtra(string name, long defaultValue)
 		{
 			return Extras.GetLong(name, defaultValue);
-		}
-
-		public double GetDoubleExtra(string name, double defaultValue)
-		{
-			return Extras.GetDouble(name, defaultValue);
-		}
-
-		public bool HasExtra(string name)
-		{
-			return Extras.ContainsKey(name);
 		}
 
 		public static Intent CreateChooser(Intent target, string title)

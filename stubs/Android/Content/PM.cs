@@ -5,36 +5,24 @@ namespace Android.Content.PM
 {
 	public enum Permission
 	{
-		Denied = -1,
 		Granted = 0,
 	}
 
 	public enum ScreenOrientation
 	{
-		Unspecified = -1,
 		Landscape = 0,
 		Portrait = 1,
-		Sensor = 4,
 	}
 
 	public enum LaunchMode
 	{
 		Multiple = 0,
-		SingleTop = 1,
 		SingleTask = 2,
-		SingleInstance = 3,
-	}
-
-	public enum ConfigChanges
-	{
-		Orientation = 0x80,
-		ScreenSize = 0x400,
 	}
 
 	[System.Flags]
 	public enum PackageInfoFlags
 	{
-		Activities = 1,
 		MatchDefaultOnly = 0x10000,
 	}
 

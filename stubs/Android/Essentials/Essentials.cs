@@ -87,13 +87,10 @@ namespace Xamarin.Essentials
 
 	public class MediaPickerOptions
 	{
-		public string Title { get; set; }
 	}
 
 	public static class MediaPicker
 	{
-		public static bool IsCaptureSupported => true;
-
 		public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null)
 		{
 			return Task.FromResult(Capture());
@@ -126,16 +123,10 @@ namespace Xamarin.Essentials
 	public enum BrowserLaunchMode
 	{
 		SystemPreferred = 0,
-		External = 1,
 	}
 
 	public static class Browser
 	{
-		public static Task OpenAsync(string uri)
-		{
-			return OpenAsync(new Uri(uri));
-		}
-
 		public static Task OpenAsync(Uri uri)
 		{
 			return OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
@@ -150,15 +141,9 @@ namespace Xamarin.Essentials
 
 	public class FeatureNotSupportedException : NotSupportedException
 	{
-		public FeatureNotSupportedException(string message) : base(message)
-		{
-		}
 	}
 
 	public class PermissionException : UnauthorizedAccessException
 	{
-		public PermissionException(string message) : base(message)
-		{
-		}
 	}
 }

@@ -18,7 +18,6 @@ namespace Android.Graphics
 
 		public int Width { get; }
 		public int Height { get; }
-		public bool IsRecycled => Sk == null;
 
 		public static Bitmap CreateBitmap(int width, int height, Config config)
 		{
@@ -42,11 +41,6 @@ namespace Android.Graphics
 			return new Bitmap(sk);
 		}
 
-		public static Bitmap CreateScaledBitmap(Bitmap source, int width, int height, bool filter)
-		{
-			return new Bitmap(source.Sk.Resize(new SKImageInfo(width, height, source.Sk.ColorType, source.Sk.AlphaType), new SKSamplingOptions(filter ? SKFilterMode.Linear : SKFilterMode.Nearest)));
-		}
-
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
 			using (var data = Sk.Encode(format.Sk, quality))
@@ -60,12 +54,6 @@ namespace Android.Graphics
 			}
 		}
 
-		public void Recycle()
-		{
-			Sk?.Dispose();
-			Sk = null;
-		}
-
 		public sealed class CompressFormat : Java.Lang.Object
 		{
 			internal readonly SKEncodedImageFormat Sk;
@@ -76,8 +64,6 @@ namespace Android.Graphics
 			}
 
 			public static CompressFormat Jpeg { get; } = new CompressFormat(SKEncodedImageFormat.Jpeg);
-			public static CompressFormat Png { get; } = new CompressFormat(SKEncodedImageFormat.Png);
-			public static CompressFormat Webp { get; } = new CompressFormat(SKEncodedImageFormat.Webp);
 		}
 
 		public sealed class Config : Java.Lang.Object
@@ -119,29 +105,14 @@ namespace Android.Graphics
 			return DecodeFile(AndroidHost.ResourceTable.DrawableFile(id));
 		}
 
-		public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
-		{
-			return DecodeByteArray(data, offset, length, null);
-		}
-
 		public static Bitmap DecodeByteArray(byte[] data, int offset, int length, Options opts)
 		{
 			return data == null ? null : Decode(new MemoryStream(data, offset, length), opts);
 		}
 
-		public static Task<Bitmap> DecodeByteArrayAsync(byte[] data, int offset, int length)
-		{
-			return Task.FromResult(DecodeByteArray(data, offset, length, null));
-		}
-
 		public static Task<Bitmap> DecodeByteArrayAsync(byte[] data, int offset, int length, Options opts)
 		{
 			return Task.FromResult(DecodeByteArray(data, offset, length, opts));
-		}
-
-		public static Bitmap DecodeStream(Stream stream)
-		{
-			return Decode(stream, null);
 		}
 
 		static Bitmap Decode(Stream stream, Options opts)

@@ -54,11 +54,6 @@ namespace Android.Graphics
 		{
 		}
 
-		public Paint(PaintFlags flags)
-		{
-			Flags = flags;
-		}
-
 		public Color Color { get; set; } = Color.Argb(255, 0, 0, 0);
 		public float StrokeWidth { get; set; }
 		public PaintFlags Flags { get; set; }
@@ -96,7 +91,6 @@ namespace Android.Graphics
 
 			public static Style Fill { get; } = new Style(SKPaintStyle.Fill);
 			public static Style Stroke { get; } = new Style(SKPaintStyle.Stroke);
-			public static Style FillAndStroke { get; } = new Style(SKPaintStyle.StrokeAndFill);
 		}
 	}
 
@@ -104,11 +98,7 @@ namespace Android.Graphics
 	public enum PaintFlags
 	{
 		AntiAlias = 1,
-		FilterBitmap = 2,
-		Dither = 4,
 		UnderlineText = 8,
-		StrikeThruText = 16,
-		FakeBoldText = 32,
 	}
 
 	public sealed class PorterDuff : Java.Lang.Object
@@ -123,16 +113,13 @@ namespace Android.Graphics
 			}
 
 			public static Mode Clear { get; } = new Mode(SKBlendMode.Clear);
-			public static Mode SrcOver { get; } = new Mode(SKBlendMode.SrcOver);
 		}
 	}
 
 	public enum TypefaceStyle
 	{
 		Normal = 0,
-		Bold = 1,
 		Italic = 2,
-		BoldItalic = 3,
 	}
 
 	public sealed class Typeface : Java.Lang.Object
@@ -143,15 +130,8 @@ namespace Android.Graphics
 		}
 
 		public TypefaceStyle Style { get; }
-		public bool IsBold => (Style & TypefaceStyle.Bold) != 0;
-		public bool IsItalic => (Style & TypefaceStyle.Italic) != 0;
 
 		public static Typeface Default { get; } = new Typeface(TypefaceStyle.Normal);
-
-		public static Typeface Create(Typeface family, TypefaceStyle style)
-		{
-			return new Typeface(style);
-		}
 	}
 
 	static class ColorSk

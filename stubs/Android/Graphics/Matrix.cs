@@ -7,28 +7,9 @@ namespace Android.Graphics
 	{
 		internal SKMatrix Sk = SKMatrix.Identity;
 
-		public bool IsIdentity => Sk.IsIdentity;
-
-		public void Reset()
-		{
-			Sk = SKMatrix.Identity;
-		}
-
 		public bool PostRotate(float degrees)
 		{
 			Sk = Sk.PostConcat(SKMatrix.CreateRotationDegrees(degrees));
-			return true;
-		}
-
-		public bool PostRotate(float degrees, float px, float py)
-		{
-			Sk = Sk.PostConcat(SKMatrix.CreateRotationDegrees(degrees, px, py));
-			return true;
-		}
-
-		public bool PostScale(float sx, float sy)
-		{
-			Sk = Sk.PostConcat(SKMatrix.CreateScale(sx, sy));
 			return true;
 		}
 

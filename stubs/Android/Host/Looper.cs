@@ -50,17 +50,6 @@ namespace AndroidHost
 			}
 		}
 
-		public static void PostDelayed(Action action, long delayMillis)
-		{
-			if (action == null)
-				return;
-			lock (gate)
-			{
-				delayed.Add((DateTime.UtcNow.AddMilliseconds(Math.Max(0, delayMillis)), action));
-				Monitor.PulseAll(gate);
-			}
-		}
-
 		public static void RunOnUiThread(Action action)
 		{
 			if (IsUiThread)

@@ -24,15 +24,10 @@ namespace AndroidHost
 		// The top activity (null when the app has closed).
 		public static Activity Top => activities.Count > 0 ? activities[activities.Count - 1] : null;
 
-		public static IReadOnlyList<Activity> Activities => activities;
-
 		// The open dialog in front (null when none).
 		public static Dialog Dialog => dialogs.Count > 0 ? dialogs[dialogs.Count - 1] : null;
 
 		public static PopupMenu Popup => popups.Count > 0 ? popups[popups.Count - 1] : null;
-
-		// Toasts and snackbars shown since the last command.
-		public static IReadOnlyList<string> Toasts => toasts;
 
 		public static void Start()
 		{
@@ -305,8 +300,6 @@ namespace AndroidHost
 				link = links.FirstOrDefault(l => Same(l.Item2, text));
 			if (link.Item1 == null)
 				return "error: " + idName + " has no link \"" + text + "\"";
-			if (link.Item1 is Android.Text.Style.URLSpan url && tv.MovementMethod is BetterLinkMovement.BetterLinkMovementMethod better && better.HandleLink(tv, url.URL))
-				return "";
 			link.Item1.OnClick(tv);
 			return "";
 		}
@@ -370,11 +363,6 @@ namespace AndroidHost
 		internal static void DismissPopup(PopupMenu popup)
 		{
 			popups.Remove(popup);
-		}
-
-		internal static void ShowToast(string text)
-		{
-			toasts.Add(text);
 		}
 
 		internal static void ShowSnackbar(Snackbar snackbar)

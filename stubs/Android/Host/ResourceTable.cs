@@ -167,14 +167,6 @@ namespace AndroidHost
 			return null;
 		}
 
-		public static void Reset()
-		{
-			lock (gate)
-			{
-				byId = null;
-			}
-		}
-
 		static void Load()
 		{
 			if (byId != null)

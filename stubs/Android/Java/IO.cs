@@ -19,7 +19,6 @@ namespace Java.IO
 
 		public string Path { get; }
 		public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-		public string Name => System.IO.Path.GetFileName(Path);
 
 		public bool Exists()
 		{
@@ -80,10 +79,6 @@ namespace Java.IO
 			Write(buffer, 0, buffer.Length);
 		}
 
-		public virtual void Flush()
-		{
-		}
-
 		public virtual void Close()
 		{
 		}
@@ -108,18 +103,9 @@ namespace Java.IO
 			stream = new FileStream(name, append ? FileMode.Append : FileMode.Create, FileAccess.Write);
 		}
 
-		public FileOutputStream(File file) : this(file.Path, false)
-		{
-		}
-
 		public override void Write(byte[] buffer, int offset, int count)
 		{
 			stream.Write(buffer, offset, count);
-		}
-
-		public override void Flush()
-		{
-			stream.Flush();
 		}
 
 		public override void Close()

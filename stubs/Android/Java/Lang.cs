@@ -7,7 +7,6 @@ namespace Android.Runtime
 {
 	public interface IJavaObject : IDisposable
 	{
-		IntPtr Handle { get; }
 	}
 
 	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
@@ -33,15 +32,10 @@ namespace Java.Lang
 {
 	public interface ICharSequence : Android.Runtime.IJavaObject, IEnumerable<char>
 	{
-		int Length();
-
-		char CharAt(int index);
 	}
 
 	public partial class Object : Android.Runtime.IJavaObject
 	{
-		public IntPtr Handle => IntPtr.Zero;
-
 		public Class Class => new Class(GetType());
 
 		public virtual void Dispose()
@@ -58,19 +52,9 @@ namespace Java.Lang
 			return new Integer(value);
 		}
 
-		public static implicit operator Object(bool value)
-		{
-			return new Boolean(value);
-		}
-
 		public static explicit operator string(Object value)
 		{
 			return value?.ToString();
-		}
-
-		public static explicit operator int(Object value)
-		{
-			return Convert.ToInt32(value);
 		}
 	}
 
@@ -81,16 +65,6 @@ namespace Java.Lang
 		public String(string value)
 		{
 			this.value = value ?? "";
-		}
-
-		public int Length()
-		{
-			return value.Length;
-		}
-
-		public char CharAt(int index)
-		{
-			return value[index];
 		}
 
 		public IEnumerator<char> GetEnumerator()
@@ -127,11 +101,6 @@ namespace Java.Lang
 		}
 
 		public int Value { get; }
-
-		public int IntValue()
-		{
-			return Value;
-		}
 
 		public override bool Equals(object obj)
 		{
@@ -214,15 +183,9 @@ namespace Java.Lang
 
 	public class Throwable : System.Exception, Android.Runtime.IJavaObject
 	{
-		public Throwable()
-		{
-		}
-
 		public Throwable(string message) : base(message)
 		{
 		}
-
-		public IntPtr Handle => IntPtr.Zero;
 
 		public void Dispose()
 		{
@@ -231,10 +194,6 @@ namespace Java.Lang
 
 	public class Exception : Throwable
 	{
-		public Exception()
-		{
-		}
-
 		public Exception(string message) : base(message)
 		{
 		}

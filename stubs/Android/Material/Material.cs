@@ -10,7 +10,6 @@ namespace Google.Android.Material.Snackbar
 	{
 		public const int LengthIndefinite = -2;
 		public const int LengthShort = -1;
-		public const int LengthLong = 0;
 
 		readonly string text;
 
@@ -33,11 +32,6 @@ namespace Google.Android.Material.Snackbar
 			return new Snackbar(view, text);
 		}
 
-		public static Snackbar Make(View view, int resId, int duration)
-		{
-			return new Snackbar(view, view.Context.Resources.GetString(resId));
-		}
-
 		public Snackbar SetAction(string text, Action<View> clickHandler)
 		{
 			ActionText = text;
@@ -48,10 +42,6 @@ namespace Google.Android.Material.Snackbar
 		public void Show()
 		{
 			AndroidHost.Phone.ShowSnackbar(this);
-		}
-
-		public void Dismiss()
-		{
 		}
 	}
 }
@@ -71,8 +61,6 @@ namespace Google.Android.Material.Navigation
 		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
 		public event EventHandler<ItemReselectedEventArgs> ItemReselected;
-
-		public int LabelVisibilityMode { get; set; }
 
 		public int SelectedItemId
 		{

@@ -29,11 +29,6 @@ namespace Android.Media
 			}
 			return frame;
 		}
-
-		public void Release()
-		{
-			source = null;
-		}
 	}
 
 	public class MediaPlayer : Java.Lang.Object

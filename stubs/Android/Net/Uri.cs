@@ -22,22 +22,7 @@ namespace Android.Net
 
 		System.Uri Parsed => System.Uri.TryCreate(text, System.UriKind.Absolute, out var u) ? u : null;
 
-		public string Scheme => Parsed?.Scheme;
-
-		public string Host => Parsed?.Host;
-
 		public string Path => Parsed != null ? System.Uri.UnescapeDataString(Parsed.AbsolutePath) : text;
-
-		public string Query => Parsed?.Query.TrimStart('?');
-
-		public string LastPathSegment
-		{
-			get
-			{
-				var path = Path?.TrimEnd('/');
-				return string.IsNullOrEmpty(path) ? null : path.Substring(path.LastIndexOf('/') + 1);
-			}
-		}
 
 		public override string ToString()
 		{

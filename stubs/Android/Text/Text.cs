@@ -13,45 +13,15 @@ namespace Android.Text
 {
 	public enum SpanTypes
 	{
-		InclusiveExclusive = 17,
-		InclusiveInclusive = 18,
 		ExclusiveExclusive = 33,
-		ExclusiveInclusive = 34,
-	}
-
-	[Flags]
-	public enum InputTypes
-	{
-		Null = 0,
-		ClassText = 1,
-		ClassNumber = 2,
-		ClassPhone = 3,
-		ClassDatetime = 4,
-		NumberFlagDecimal = 0x2000,
-		TextVariationPassword = 0x80,
-		NumberVariationPassword = 0x10,
-	}
-
-	public enum FromHtmlOptions
-	{
-		ModeLegacy = 0,
-		ModeCompact = 63,
 	}
 
 	public interface ISpanned : Java.Lang.ICharSequence
 	{
-		Java.Lang.Object[] GetSpans(int start, int end, Java.Lang.Class type);
-
-		int GetSpanStart(Java.Lang.Object tag);
-
-		int GetSpanEnd(Java.Lang.Object tag);
 	}
 
 	public interface ISpannable : ISpanned
 	{
-		void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags);
-
-		void RemoveSpan(Java.Lang.Object what);
 	}
 
 	public class SpannableString : Java.Lang.Object, ISpannable
@@ -64,37 +34,12 @@ namespace Android.Text
 			this.text = text ?? "";
 		}
 
-		public SpannableString(Java.Lang.ICharSequence source)
-		{
-			text = source?.ToString() ?? "";
-			if (source is SpannableString s)
-				Spans.AddRange(s.Spans);
-		}
-
 		public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
 		{
 			if (start < 0 || end > text.Length || start > end)
 				throw new IndexOutOfRangeException("setSpan (" + start + " ... " + end + ") ends beyond length " + text.Length);
 			Spans.Add((what, start, end));
 		}
-
-		public void RemoveSpan(Java.Lang.Object what)
-		{
-			Spans.RemoveAll(s => ReferenceEquals(s.What, what));
-		}
-
-		public Java.Lang.Object[] GetSpans(int start, int end, Java.Lang.Class type)
-		{
-			return Spans.Where(s => s.Start < end && s.End > start).Select(s => s.What).ToArray();
-		}
-
-		public int GetSpanStart(Java.Lang.Object tag) => Spans.FirstOrDefault(s => ReferenceEquals(s.What, tag)).Start;
-
-		public int GetSpanEnd(Java.Lang.Object tag) => Spans.FirstOrDefault(s => ReferenceEquals(s.What, tag)).End;
-
-		public int Length() => text.Length;
-
-		public char CharAt(int index) => text[index];
 
 		public IEnumerator<char> GetEnumerator() => text.GetEnumerator();
 
@@ -109,21 +54,9 @@ namespace Android.Text
 		}
 	}
 
-	public class SpannableStringBuilder : SpannableString
-	{
-		public SpannableStringBuilder(string text) : base(text)
-		{
-		}
-	}
-
 	public static class Html
 	{
 		public static ISpanned FromHtml(string source)
-		{
-			return Parse(source);
-		}
-
-		public static ISpanned FromHtml(string source, FromHtmlOptions flags)
 		{
 			return Parse(source);
 		}
@@ -267,14 +200,5 @@ namespace Android.Text.Method
 	public class LinkMovementMethod : Java.Lang.Object, IMovementMethod
 	{
 		public static IMovementMethod Instance { get; } = new LinkMovementMethod();
-
-		public static IMovementMethod NewInstance()
-		{
-			return Instance;
-		}
-	}
-
-	public class ScrollingMovementMethod : Java.Lang.Object, IMovementMethod
-	{
 	}
 }

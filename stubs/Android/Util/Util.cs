@@ -8,14 +8,6 @@ namespace Android.Util
 		public int HeightPixels { get; set; } = 1920;
 
 		public float Density { get; set; } = 2.625f;
-
-		public float ScaledDensity { get; set; } = 2.625f;
-
-		public int DensityDpi { get; set; } = 420;
-
-		public float Xdpi { get; set; } = 420f;
-
-		public float Ydpi { get; set; } = 420f;
 	}
 
 	public enum ComplexUnitType
@@ -23,7 +15,6 @@ namespace Android.Util
 		Px = 0,
 		Dip = 1,
 		Sp = 2,
-		Pt = 3,
 	}
 
 	public static class TypedValue
@@ -39,14 +30,6 @@ namespace Android.Util
 		public static bool Echo { get; set; } = System.Environment.GetEnvironmentVariable("GBDDC_LOG") == "1";
 
 		public static int Info(string tag, string msg) => Write("I", tag, msg);
-
-		public static int Debug(string tag, string msg) => Write("D", tag, msg);
-
-		public static int Warn(string tag, string msg) => Write("W", tag, msg);
-
-		public static int Error(string tag, string msg) => Write("E", tag, msg);
-
-		public static int Verbose(string tag, string msg) => Write("V", tag, msg);
 
 		static int Write(string level, string tag, string msg)
 		{

@@ -12,7 +12,6 @@ namespace Android.Views
 {
 	public class LayoutInflater : Java.Lang.Object
 	{
-		static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
 		static readonly Dictionary<string, Type> tagTypes = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
 
 		LayoutInflater(Context context)
@@ -25,11 +24,6 @@ namespace Android.Views
 		public static LayoutInflater From(Context context)
 		{
 			return new LayoutInflater(context);
-		}
-
-		public View Inflate(int resource, ViewGroup root)
-		{
-			return Inflate(resource, root, root != null);
 		}
 
 		public View Inflate(int resource, ViewGroup root, bool attachToRoot)
@@ -156,10 +150,6 @@ namespace Android.Views
 		IMenuItem FindItem(int id);
 
 		IMenuItem Add(int groupId, int itemId, int order, string title);
-
-		void RemoveItem(int id);
-
-		void Clear();
 	}
 
 	public interface IMenuItem : Android.Runtime.IJavaObject
@@ -167,8 +157,6 @@ namespace Android.Views
 		int ItemId { get; }
 
 		Java.Lang.ICharSequence TitleFormatted { get; }
-
-		bool IsChecked { get; }
 
 		bool IsVisible { get; }
 
@@ -179,8 +167,6 @@ namespace Android.Views
 		IMenuItem SetVisible(bool value);
 
 		IMenuItem SetEnabled(bool value);
-
-		IMenuItem SetTitle(string title);
 	}
 
 	internal sealed class Menu : Java.Lang.Object, IMenu
@@ -199,10 +185,6 @@ namespace Android.Views
 			Items.Add(item);
 			return item;
 		}
-
-		public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
-
-		public void Clear() => Items.Clear();
 	}
 
 	public class MenuInflater : Java.Lang.Object
@@ -249,8 +231,6 @@ namespace AndroidX.AppCompat.View.Menu
 
 		public Java.Lang.ICharSequence TitleFormatted => new Java.Lang.String(title);
 
-		internal string Title => title;
-
 		public bool IsChecked { get; private set; }
 
 		public bool IsVisible { get; private set; } = true;
@@ -272,12 +252,6 @@ namespace AndroidX.AppCompat.View.Menu
 		public IMenuItem SetEnabled(bool value)
 		{
 			IsEnabled = value;
-			return this;
-		}
-
-		public IMenuItem SetTitle(string value)
-		{
-			title = value;
 			return this;
 		}
 	}

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Android.Content;
 using Android.Graphics;
-using Android.OS;
 
 namespace Android.Views
 {
@@ -41,65 +40,23 @@ namespace Android.Views
 
 		public bool Clickable { get; set; } = true;
 
-		public bool LongClickable { get; set; }
-
 		public bool Focusable { get; set; }
 
 		public bool FocusableInTouchMode { get; set; }
 
-		public bool Selected { get; set; }
-
-		public bool Activated { get; set; }
-
 		public float Rotation { get; set; }
-
-		public float Alpha { get; set; } = 1f;
-
-		public float ScaleX { get; set; } = 1f;
-
-		public float ScaleY { get; set; } = 1f;
-
-		public float TranslationX { get; set; }
-
-		public float TranslationY { get; set; }
 
 		public int ScrollX { get; private set; }
 
 		public int ScrollY { get; private set; }
 
-		public string ContentDescription { get; set; }
-
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
 		public IViewParent Parent { get; internal set; }
 
-		public View RootView
-		{
-			get
-			{
-				View v = this;
-				while (v.Parent is View p)
-					v = p;
-				return v;
-			}
-		}
-
 		public Android.OS.IBinder WindowToken => Android.OS.WindowToken.Instance;
 
 		public bool HasFocus { get; private set; }
-
-		public bool IsFocused => HasFocus;
-
-		public bool IsShown
-		{
-			get
-			{
-				for (View v = this; v != null; v = v.Parent as View)
-					if (v.Visibility != ViewStates.Visible)
-						return false;
-				return true;
-			}
-		}
 
 		public Color BackgroundColor { get; private set; }
 
@@ -110,8 +67,6 @@ namespace Android.Views
 		public int MeasuredHeight => measuredHeight;
 
 		public int Width => measuredWidth > 0 ? measuredWidth : NaturalSize().Width;
-
-		public int Height => measuredHeight > 0 ? measuredHeight : NaturalSize().Height;
 
 		public int PaddingLeft { get; private set; }
 
@@ -126,14 +81,11 @@ namespace Android.Views
 
 		public event EventHandler Click;
 
-		public event EventHandler<LongClickEventArgs> LongClick;
-
 		public event EventHandler<TouchEventArgs> Touch;
 
 		public event EventHandler<FocusChangeEventArgs> FocusChange;
 
 		IOnTouchListener touchListener;
-		IOnClickListener clickListener;
 
 		public static int GenerateViewId()
 		{
@@ -145,19 +97,9 @@ namespace Android.Views
 			touchListener = listener;
 		}
 
-		public void SetOnClickListener(IOnClickListener listener)
-		{
-			clickListener = listener;
-		}
-
 		public virtual bool PerformClick()
 		{
 			var handled = false;
-			if (clickListener != null)
-			{
-				clickListener.OnClick(this);
-				handled = true;
-			}
 			if (Click != null)
 			{
 				Click(this, EventArgs.Empty);
@@ -165,19 +107,6 @@ namespace Android.Views
 			}
 			return handled;
 		}
-
-		public bool PerformLongClick()
-		{
-			if (LongClick == null)
-				return false;
-			var args = new LongClickEventArgs(true);
-			LongClick(this, args);
-			return args.Handled;
-		}
-
-		internal bool HasClickHandler => Click != null || clickListener != null;
-
-		internal bool HasTouchHandler => Touch != null || touchListener != null;
 
 		public virtual bool DispatchTouchEvent(MotionEvent e)
 		{
@@ -208,11 +137,6 @@ namespace Android.Views
 			return tag == null ? null : FindViewTraversal(v => v.Tag != null && (v.Tag.Equals(tag) || tag.Equals(v.Tag)));
 		}
 
-		public T FindViewWithTag<T>(Java.Lang.Object tag) where T : View
-		{
-			return (T)FindViewWithTag(tag);
-		}
-
 		internal virtual View FindViewTraversal(Func<View, bool> match)
 		{
 			return match(this) ? this : null;
@@ -221,12 +145,6 @@ namespace Android.Views
 		public bool Post(Action action)
 		{
 			AndroidHost.Looper.Post(action);
-			return true;
-		}
-
-		public bool PostDelayed(Action action, long delayMillis)
-		{
-			AndroidHost.Looper.PostDelayed(action, delayMillis);
 			return true;
 		}
 
@@ -281,12 +199,6 @@ namespace Android.Views
 			ScrollY += y;
 		}
 
-		public void ScrollTo(int x, int y)
-		{
-			ScrollX = x;
-			ScrollY = y;
-		}
-
 		public void Invalidate()
 		{
 		}
@@ -295,26 +207,13 @@ namespace Android.Views
 		{
 		}
 
-		public void RequestLayout()
-		{
-		}
-
 		public void DestroyDrawingCache()
-		{
-		}
-
-		public void BringToFront()
 		{
 		}
 
 		public interface IOnTouchListener : Android.Runtime.IJavaObject
 		{
 			bool OnTouch(View v, MotionEvent e);
-		}
-
-		public interface IOnClickListener : Android.Runtime.IJavaObject
-		{
-			void OnClick(View v);
 		}
 
 		public class TouchEventArgs : EventArgs
@@ -330,16 +229,6 @@ namespace Android.Views
 			public MotionEvent Event { get; }
 		}
 
-		public class LongClickEventArgs : EventArgs
-		{
-			public LongClickEventArgs(bool handled)
-			{
-				Handled = handled;
-			}
-
-			public bool Handled { get; set; }
-		}
-
 		public class FocusChangeEventArgs : EventArgs
 		{
 			public FocusChangeEventArgs(bool hasFocus)
@@ -349,21 +238,6 @@ namespace Android.Views
 
 			public bool HasFocus { get; }
 		}
-
-		public static class MeasureSpec
-		{
-			public static int MakeMeasureSpec(int size, MeasureSpecMode mode)
-			{
-				return size | (int)mode;
-			}
-		}
-	}
-
-	public enum MeasureSpecMode
-	{
-		Unspecified = 0,
-		Exactly = 0x40000000,
-		AtMost = unchecked((int)0x80000000),
 	}
 
 	public interface IViewParent : Android.Runtime.IJavaObject
@@ -385,11 +259,6 @@ namespace Android.Views
 		public View GetChildAt(int index)
 		{
 			return index >= 0 && index < children.Count ? children[index] : null;
-		}
-
-		public int IndexOfChild(View child)
-		{
-			return children.IndexOf(child);
 		}
 
 		public virtual void AddView(View child)
@@ -414,26 +283,10 @@ namespace Android.Views
 			AddView(child, -1);
 		}
 
-		public void AddView(View child, int index, LayoutParams layoutParams)
-		{
-			child.LayoutParameters = layoutParams;
-			AddView(child, index);
-		}
-
-		public void AddView(View child, int width, int height)
-		{
-			AddView(child, new LayoutParams(width, height));
-		}
-
 		public virtual void RemoveView(View view)
 		{
 			if (children.Remove(view))
 				view.Parent = null;
-		}
-
-		public void RemoveViewAt(int index)
-		{
-			RemoveView(children[index]);
 		}
 
 		public void RemoveViews(int start, int count)
@@ -465,7 +318,6 @@ namespace Android.Views
 		public class LayoutParams : Java.Lang.Object
 		{
 			public const int MatchParent = -1;
-			public const int FillParent = -1;
 			public const int WrapContent = -2;
 
 			public LayoutParams(int width, int height)
@@ -492,14 +344,6 @@ namespace Android.Views
 			public int RightMargin { get; set; }
 
 			public int BottomMargin { get; set; }
-
-			public void SetMargins(int left, int top, int right, int bottom)
-			{
-				LeftMargin = left;
-				TopMargin = top;
-				RightMargin = right;
-				BottomMargin = bottom;
-			}
 		}
 	}
 
@@ -507,9 +351,6 @@ namespace Android.Views
 	{
 		Down = 0,
 		Up = 1,
-		Move = 2,
-		Cancel = 3,
-		Outside = 4,
 	}
 
 	public sealed class MotionEvent : Java.Lang.Object
@@ -525,12 +366,6 @@ namespace Android.Views
 		}
 
 		public MotionEventActions Action { get; }
-
-		public MotionEventActions ActionMasked => Action;
-
-		public float RawX => x;
-
-		public float RawY => y;
 
 		public long EventTime { get; private set; }
 
@@ -548,70 +383,6 @@ namespace Android.Views
 		{
 			return new MotionEvent(action, x, y) { EventTime = eventTime };
 		}
-
-		public void Recycle()
-		{
-		}
-	}
-
-	public enum SoftInput
-	{
-		StateHidden = 2,
-		StateAlwaysHidden = 3,
-		AdjustResize = 0x10,
-		AdjustPan = 0x20,
-	}
-
-	[Flags]
-	public enum WindowManagerFlags
-	{
-		KeepScreenOn = 0x80,
-		Fullscreen = 0x400,
-		Secure = 0x2000,
-	}
-
-	public class Window : Java.Lang.Object
-	{
-		public void SetSoftInputMode(SoftInput mode)
-		{
-		}
-
-		public void AddFlags(WindowManagerFlags flags)
-		{
-		}
-
-		public void ClearFlags(WindowManagerFlags flags)
-		{
-		}
-
-		public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask)
-		{
-		}
-	}
-
-	public interface IWindowManager : Android.Runtime.IJavaObject
-	{
-		Display DefaultDisplay { get; }
-	}
-
-	internal sealed class WindowManagerImpl : Java.Lang.Object, IWindowManager
-	{
-		public Display DefaultDisplay { get; } = new Display();
-	}
-
-	public class Display : Java.Lang.Object
-	{
-		public int Width => 1080;
-
-		public int Height => 1920;
-
-		public void GetMetrics(Android.Util.DisplayMetrics outMetrics)
-		{
-			outMetrics.WidthPixels = 1080;
-			outMetrics.HeightPixels = 1920;
-			outMetrics.Density = 2.625f;
-			outMetrics.DensityDpi = 420;
-		}
 	}
 }
 
@@ -620,17 +391,12 @@ namespace Android.Views.InputMethods
 	[Flags]
 	public enum HideSoftInputFlags
 	{
-		None = 0,
-		ImplicitOnly = 1,
-		NotAlways = 2,
 	}
 
 	[Flags]
 	public enum ShowFlags
 	{
-		None = 0,
 		Implicit = 1,
-		Forced = 2,
 	}
 
 	public class InputMethodManager : Java.Lang.Object
@@ -643,10 +409,6 @@ namespace Android.Views.InputMethods
 		public bool ShowSoftInput(View view, ShowFlags flags)
 		{
 			return true;
-		}
-
-		public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags)
-		{
 		}
 	}
 }

@@ -5,28 +5,17 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Android.Content;
 using Android.Graphics;
-using Android.Views;
 
 namespace Android.Webkit
 {
 	public enum ClientError
 	{
-		Unknown = -1,
-		HostLookup = -2,
-		Connect = -6,
-		Timeout = -8,
 		FileNotFound = -14,
 	}
 
 	public interface IWebResourceRequest : Android.Runtime.IJavaObject
 	{
 		Android.Net.Uri Url { get; }
-
-		bool IsForMainFrame { get; }
-
-		bool HasGesture { get; }
-
-		string Method { get; }
 	}
 
 	internal sealed class WebResourceRequest : Java.Lang.Object, IWebResourceRequest
@@ -37,12 +26,6 @@ namespace Android.Webkit
 		}
 
 		public Android.Net.Uri Url { get; }
-
-		public bool IsForMainFrame => true;
-
-		public bool HasGesture => true;
-
-		public string Method => "GET";
 	}
 
 	public class WebSettings : Java.Lang.Object
@@ -50,16 +33,6 @@ namespace Android.Webkit
 		public bool JavaScriptEnabled { get; set; }
 
 		public bool BuiltInZoomControls { get; set; }
-
-		public bool DisplayZoomControls { get; set; }
-
-		public bool DomStorageEnabled { get; set; }
-
-		public bool AllowFileAccess { get; set; } = true;
-
-		public bool LoadWithOverviewMode { get; set; }
-
-		public bool UseWideViewPort { get; set; }
 
 		public void SetSupportZoom(bool support)
 		{
@@ -95,10 +68,6 @@ namespace Android.Webkit
 		}
 	}
 
-	public class WebChromeClient : Java.Lang.Object
-	{
-	}
-
 	public class WebView : Android.Widget.FrameLayout
 	{
 		WebViewClient client;
@@ -111,8 +80,6 @@ namespace Android.Webkit
 
 		public string Url { get; private set; }
 
-		public string OriginalUrl => Url;
-
 		// The page's <title>, else its URL.
 		public string Title { get; private set; }
 
@@ -122,10 +89,6 @@ namespace Android.Webkit
 		public void SetWebViewClient(WebViewClient value)
 		{
 			client = value;
-		}
-
-		public void SetWebChromeClient(WebChromeClient value)
-		{
 		}
 
 		public void LoadUrl(string url)
@@ -153,34 +116,6 @@ namespace Android.Webkit
 			}
 			client?.OnPageStarted(this, url, null);
 			client?.OnPageFinished(this, url);
-		}
-
-		public void LoadData(string data, string mimeType, string encoding)
-		{
-			LoadUrl("data:" + mimeType);
-		}
-
-		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
-		{
-			LoadUrl(baseUrl);
-		}
-
-		public bool CanGoBack()
-		{
-			return false;
-		}
-
-		public void GoBack()
-		{
-		}
-
-		public void Reload()
-		{
-			LoadUrl(Url);
-		}
-
-		public void StopLoading()
-		{
 		}
 
 		// A link in the page is followed (relative to the page): the client may take it (true); otherwise the page is loaded here.

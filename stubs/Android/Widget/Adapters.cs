@@ -76,24 +76,10 @@ namespace Android.Widget
 
 		public abstract View GetView(int position, View convertView, ViewGroup parent);
 
-		public virtual View GetDropDownView(int position, View convertView, ViewGroup parent)
-		{
-			return GetView(position, convertView, parent);
-		}
-
-		public virtual bool IsEmpty => Count == 0;
-
-		public virtual bool HasStableIds => false;
-
 		public void NotifyDataSetChanged()
 		{
 			foreach (var observer in observers.ToArray())
 				observer();
-		}
-
-		public void NotifyDataSetInvalidated()
-		{
-			NotifyDataSetChanged();
 		}
 
 		internal void Observe(Action observer)
@@ -131,16 +117,6 @@ namespace Android.Widget
 			this.context = context;
 		}
 
-		public ArrayAdapter(Context context, int resource, IList<Java.Lang.Object> objects) : this(context, resource)
-		{
-			Items.AddRange(objects);
-		}
-
-		public ArrayAdapter(Context context, int resource, Java.Lang.Object[] objects) : this(context, resource)
-		{
-			Items.AddRange(objects);
-		}
-
 		public static ArrayAdapter CreateFromResource(Context context, int textArrayResId, int textViewResId)
 		{
 			var adapter = new ArrayAdapter(context, textViewResId);
@@ -149,8 +125,6 @@ namespace Android.Widget
 		}
 
 		public override int Count => Items.Count;
-
-		public Context Context => context;
 
 		public override Java.Lang.Object GetItem(int position)
 		{
@@ -176,18 +150,6 @@ namespace Android.Widget
 		{
 		}
 
-		public void Add(Java.Lang.Object item)
-		{
-			Items.Add(item);
-			NotifyDataSetChanged();
-		}
-
-		public void Clear()
-		{
-			Items.Clear();
-			NotifyDataSetChanged();
-		}
-
 		public override View GetView(int position, View convertView, ViewGroup parent)
 		{
 			var view = convertView as TextView ?? new TextView(context ?? parent?.Context);
@@ -198,10 +160,6 @@ namespace Android.Widget
 
 	public class ArrayAdapter<T> : ArrayAdapter
 	{
-		public ArrayAdapter(Context context, int resource) : base(context, resource)
-		{
-		}
-
 		public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource)
 		{
 			Items.AddRange(objects.Cast<object>());
@@ -212,38 +170,9 @@ namespace Android.Widget
 			Items.AddRange(objects.Cast<object>());
 		}
 
-		public new T GetItem(int position)
-		{
-			return (T)Items[position];
-		}
-
 		public int GetPosition(T item)
 		{
 			return Items.FindIndex(i => Equals(i, item));
-		}
-
-		public void Add(T item)
-		{
-			Items.Add(item);
-			NotifyDataSetChanged();
-		}
-
-		public void AddAll(ICollection<T> collection)
-		{
-			Items.AddRange(collection.Cast<object>());
-			NotifyDataSetChanged();
-		}
-
-		public void Insert(T item, int index)
-		{
-			Items.Insert(index, item);
-			NotifyDataSetChanged();
-		}
-
-		public void Remove(T item)
-		{
-			Items.Remove(item);
-			NotifyDataSetChanged();
 		}
 	}
 
@@ -261,24 +190,13 @@ namespace Android.Widget
 
 		public event EventHandler<ItemClickEventArgs> ItemClick;
 
-		public event EventHandler<ItemLongClickEventArgs> ItemLongClick { add { } remove { } }
-
 		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
 		public event EventHandler<NothingSelectedEventArgs> NothingSelected;
 
 		public virtual int SelectedItemPosition => InvalidPosition;
 
-		public long SelectedItemId => SelectedItemPosition >= 0 ? RawAdapter.GetItemId(SelectedItemPosition) : long.MinValue;
-
 		public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItem(SelectedItemPosition) : null;
-
-		public View SelectedView => null;
-
-		public Java.Lang.Object GetItemAtPosition(int position)
-		{
-			return RawAdapter?.GetItem(position);
-		}
 
 		public long GetItemIdAtPosition(int position)
 		{
@@ -296,8 +214,6 @@ namespace Android.Widget
 			ItemClick(this, new ItemClickEventArgs(this, view, position, id));
 			return true;
 		}
-
-		internal bool HasItemClick => ItemClick != null;
 
 		internal void RaiseItemSelected(int position)
 		{
@@ -327,16 +243,6 @@ namespace Android.Widget
 			public int Position { get; }
 
 			public long Id { get; }
-		}
-
-		public class ItemLongClickEventArgs : ItemClickEventArgs
-		{
-			public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id) : base(parent, view, position, id)
-			{
-				Handled = handled;
-			}
-
-			public bool Handled { get; set; }
 		}
 
 		public class ItemSelectedEventArgs : EventArgs
@@ -393,10 +299,6 @@ namespace Android.Widget
 
 		internal override IAdapter RawAdapter => adapter;
 
-		public ChoiceMode ChoiceMode { get; set; }
-
-		public bool FastScrollEnabled { get; set; }
-
 		internal override void SetEntries(string[] entries)
 		{
 			Adapter = new ArrayAdapter<string>(Context, AndroidHost.ResourceTable.SimpleListItem1, entries);
@@ -438,31 +340,11 @@ namespace Android.Widget
 		}
 	}
 
-	public enum ChoiceMode
-	{
-		None = 0,
-		Single = 1,
-		Multiple = 2,
-	}
-
 	public class ListView : AbsListView
 	{
 		public ListView(Context context) : base(context)
 		{
 		}
-
-		public int DividerHeight { get; set; }
-
-		public void SmoothScrollToPosition(int position)
-		{
-		}
-	}
-
-	public enum StretchMode
-	{
-		NoStretch = 0,
-		StretchSpacing = 1,
-		StretchColumnWidth = 2,
 	}
 
 	public class GridView : AbsListView
@@ -472,8 +354,6 @@ namespace Android.Widget
 		}
 
 		public int NumColumns { get; private set; } = 1;
-
-		public StretchMode StretchMode { get; set; }
 
 		public void SetNumColumns(int numColumns)
 		{
@@ -530,11 +410,6 @@ namespace Android.Widget
 			PostSelectionCheck();
 		}
 
-		public void SetSelection(int position, bool animate)
-		{
-			SetSelection(position);
-		}
-
 		internal override void SetEntries(string[] entries)
 		{
 			Adapter = new ArrayAdapter<string>(Context, AndroidHost.ResourceTable.SimpleSpinnerItem, entries);
@@ -572,8 +447,6 @@ namespace Android.Widget
 		public Spinner(Context context) : base(context)
 		{
 		}
-
-		public string Prompt { get; set; }
 	}
 
 	public class PopupMenu : Java.Lang.Object
@@ -595,11 +468,6 @@ namespace Android.Widget
 		public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
 
 		public event EventHandler<DismissEventArgs> DismissEvent;
-
-		public void Inflate(int menuRes)
-		{
-			MenuInflater.Inflate(menuRes, Menu);
-		}
 
 		public void Show()
 		{

@@ -1,7 +1,6 @@
 // Stand-in for Android.Widget text views: TextView (text, hint, spans, TextChanged on every change), EditText,
-// Button, CompoundButton/CheckBox/RadioButton/Switch (a click toggles), ProgressBar, DatePicker.
+// Button, CompoundButton/CheckBox (a click toggles), ProgressBar, DatePicker.
 using System;
-using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
 using Android.Text;
@@ -53,12 +52,6 @@ namespace Android.Widget
 
 		public PaintFlags PaintFlags { get; set; }
 
-		public GravityFlags Gravity { get; set; }
-
-		public Android.Text.InputTypes InputType { get; set; }
-
-		public string Error { get; set; }
-
 		public void SetText(int resId)
 		{
 			Text = Context.Resources.GetString(resId);
@@ -67,11 +60,6 @@ namespace Android.Widget
 		public void SetText(string value, BufferType type)
 		{
 			Text = value;
-		}
-
-		public void SetText(Java.Lang.ICharSequence value, BufferType type)
-		{
-			TextFormatted = value;
 		}
 
 		public void SetTextSize(ComplexUnitType unit, float size)
@@ -89,16 +77,6 @@ namespace Android.Widget
 			Typeface = typeface;
 		}
 
-		public void SetTypeface(Typeface typeface)
-		{
-			Typeface = typeface;
-		}
-
-		public void Append(string value)
-		{
-			Text = text + value;
-		}
-
 		void SetTextInternal(string value, ISpanned spans)
 		{
 			value ??= "";
@@ -113,29 +91,12 @@ namespace Android.Widget
 		public enum BufferType
 		{
 			Normal = 0,
-			Spannable = 1,
-			Editable = 2,
 		}
 	}
 
 	public class EditText : TextView
 	{
 		public EditText(Context context) : base(context)
-		{
-		}
-
-		public void SetSelection(int index)
-		{
-		}
-
-		public void SelectAll()
-		{
-		}
-	}
-
-	public class AutoCompleteTextView : EditText
-	{
-		public AutoCompleteTextView(Context context) : base(context)
 		{
 		}
 	}
@@ -211,27 +172,6 @@ namespace Android.Widget
 		}
 	}
 
-	public class RadioButton : CompoundButton
-	{
-		public RadioButton(Context context) : base(context)
-		{
-		}
-	}
-
-	public class Switch : CompoundButton
-	{
-		public Switch(Context context) : base(context)
-		{
-		}
-	}
-
-	public class ToggleButton : CompoundButton
-	{
-		public ToggleButton(Context context) : base(context)
-		{
-		}
-	}
-
 	public class ProgressBar : View
 	{
 		public ProgressBar(Context context) : base(context)
@@ -254,57 +194,5 @@ namespace Android.Widget
 		}
 
 		public DateTime DateTime { get; set; } = DateTime.Today;
-
-		public int Year => DateTime.Year;
-
-		public int Month => DateTime.Month - 1;
-
-		public int DayOfMonth => DateTime.Day;
-
-		public long MinDate { get; set; }
-
-		public long MaxDate { get; set; }
-
-		public event EventHandler<DateChangedEventArgs> DateChanged;
-
-		public void UpdateDate(int year, int month, int dayOfMonth)
-		{
-			DateTime = new DateTime(year, month + 1, dayOfMonth);
-			DateChanged?.Invoke(this, new DateChangedEventArgs(year, month, dayOfMonth));
-		}
-
-		public class DateChangedEventArgs : EventArgs
-		{
-			public DateChangedEventArgs(int year, int monthOfYear, int dayOfMonth)
-			{
-				Year = year;
-				MonthOfYear = monthOfYear;
-				DayOfMonth = dayOfMonth;
-			}
-
-			public int Year { get; }
-
-			public int MonthOfYear { get; }
-
-			public int DayOfMonth { get; }
-		}
-	}
-}
-
-namespace Android.Views
-{
-	[Flags]
-	public enum GravityFlags
-	{
-		NoGravity = 0,
-		Left = 3,
-		Right = 5,
-		Top = 0x30,
-		Bottom = 0x50,
-		CenterHorizontal = 1,
-		CenterVertical = 0x10,
-		Center = 0x11,
-		Start = 0x800003,
-		End = 0x800005,
 	}
 }
