@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using Android.Widget;
 using AndroidX.AppCompat.App;
 using Newtonsoft.Json;
 
@@ -15,12 +14,11 @@ namespace LanleLio.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            SetContentView(Resource.Layout.video_player);
 
             VideoInfo video = JsonConvert.DeserializeObject<VideoInfo>(Intent.GetStringExtra(OBSERVATIONVIDEOMODEL));
-            VideoView videoView = FindViewById<VideoView>(Resource.Id.videoView);
-            videoView.SetVideoPath(video.LocalFileName);
-            videoView.Start();
+            SupportFragmentManager.BeginTransaction()
+                .Add(Android.Resource.Id.Content, VideoPlayerFragment.newInstance(video, 0))
+                .Commit();
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using System.Threading;
 using LanleLio.Droid;
 using Newtonsoft.Json;
 using Xunit;
@@ -94,16 +93,9 @@ namespace LanleLio.Tests
 			Assert.Contains("\"A3\"", Screen);
 		}
 
-		// The upload runs on after the confirm button (its task is not awaited): wait for the result dialog.
 		static string UploadResult()
 		{
 			Do("dialog Ok");
-			var until = DateTime.UtcNow.AddSeconds(30);
-			while (!Screen.Contains("== dialog") && DateTime.UtcNow < until)
-			{
-				Thread.Sleep(20);
-				Do("show");
-			}
 			return Screen;
 		}
 
