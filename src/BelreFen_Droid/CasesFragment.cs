@@ -228,10 +228,10 @@ namespace LanleLio.Droid
                             endPoint = "/ubomi/api/Cases/UploadCase";
                         }
 
-                        var handler = new AndroidClientHandler();
+                        using var handler = new AndroidClientHandler();
 
 
-                        var client = new HttpClient(handler);
+                        using var client = new HttpClient(handler);
 
                         client.BaseAddress = baseUri;
                         client.DefaultRequestHeaders.Add("Authentication", "GBDDC " + Convert.ToBase64String(Encoding.ASCII.GetBytes($"{contributor.UserAppTokenU}:{contributor.UserAppTokenP}:{GlobalClass.AppUUID}")));
@@ -394,7 +394,7 @@ namespace LanleLio.Droid
                                                     string photoReqStr = JsonConvert.SerializeObject(photoRequest);
 
                                                     var uplaodPhotoReq = new HttpRequestMessage(HttpMethod.Post, endPoint);
-                                                    req.Headers.ExpectContinue = false;
+                                                    uplaodPhotoReq.Headers.ExpectContinue = false;
 
                                                     var multiContent = new MultipartFormDataContent("----MyGreatBoundary");
 
@@ -418,10 +418,10 @@ namespace LanleLio.Droid
                                                         {
                                                             imgData.OnlinePhotoId = stored.OnlinePhotoId;
                                                             imgData.ConfirmedUploaded = true;
+                                                            totalUplaodedImages++;
+                                                            photosUploadedThisGo++;
                                                         }
                                                         MainActivity.Database.SaveObservationImage(imgData);
-                                                        totalUplaodedImages++;
-                                                        photosUploadedThisGo++;
                                                     }
                                                     else
                                                     {

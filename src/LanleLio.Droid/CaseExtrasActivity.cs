@@ -14,9 +14,12 @@ namespace LanleLio.Droid
 		{
 			base.OnCreate(savedInstanceState);
 
-			SupportFragmentManager.BeginTransaction()
-				.Add(Android.Resource.Id.Content, CaseExtrasFragment.NewInstance(Intent.GetStringExtra(CASEMODEL)))
-				.Commit();
+			if (savedInstanceState == null)
+			{
+				SupportFragmentManager.BeginTransaction()
+					.Add(Android.Resource.Id.Content, CaseExtrasFragment.NewInstance(Intent.GetStringExtra(CASEMODEL)))
+					.Commit();
+			}
 		}
 	}
 }

@@ -274,7 +274,8 @@ namespace LanleLio.Droid
 			Contributor currentContributor = MainActivity.Database.GetContributorByUUID(currentCase.LocalContributorUUID);
 			Centre contributorCentre = MainActivity.Database.Centre(currentContributor.ContributorCentreGuid);
 
-			var facilityjson = new StreamReader(Activity.Assets.Open("facilities.json")).ReadToEnd();
+			using var facilityReader = new StreamReader(Activity.Assets.Open("facilities.json"));
+			var facilityjson = facilityReader.ReadToEnd();
 			var facilitylist = JsonConvert.DeserializeObject<List<Facility>>(facilityjson);
 			var facilitylistforcentre = facilitylist.Where(x => x.ResearchPartner == contributorCentre.CentreName);
 
@@ -1234,7 +1235,7 @@ namespace LanleLio.Droid
 				if (mBirthLength.Text != "")
 				{
 					decimal bl = 0;
-					if (decimal.TryParse(mBirthLength.Text, NumberStyles.Any, new CultureInfo("en-US"), out bl))
+					if (decimal.TryParse(mBirthLength.Text.Replace(',', '.'), NumberStyles.Any, new CultureInfo("en-US"), out bl))
 					{
 						currentCase.Length = bl;
 					}
@@ -1243,7 +1244,7 @@ namespace LanleLio.Droid
 				if (mHeadCircumference.Text != "")
 				{
 					decimal hc = 0;
-					if (decimal.TryParse(mHeadCircumference.Text, NumberStyles.Any, new CultureInfo("en-US"), out hc))
+					if (decimal.TryParse(mHeadCircumference.Text.Replace(',', '.'), NumberStyles.Any, new CultureInfo("en-US"), out hc))
 					{
 						currentCase.HeadCircumference = hc;
 					}
@@ -1341,7 +1342,7 @@ namespace LanleLio.Droid
 				else
 				{
 					isInvalid = true;
-					ErrorDescription = Context.Resources.GetString(Resource.String.notebookInvalidAgeInDays);
+					ErrorDescription += (ErrorDescription == "" ? "" : "\n") + Context.Resources.GetString(Resource.String.notebookInvalidAgeInDays);
 				}
 			}
 			else
@@ -1582,6 +1583,7 @@ namespace LanleLio.Droid
 					int thisIndex = Convert.ToInt32(((Button)sender).Tag);
 					if (thisIndex <= currentCase.Referrals.Count - 1)
 					{
+						populateReferralsScreenToModel();
 						currentCase.Referrals.RemoveAt(thisIndex);
 						this.loadReferrals();
 					}

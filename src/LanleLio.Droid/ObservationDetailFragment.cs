@@ -585,7 +585,8 @@ namespace LanleLio.Droid
                 mFacilityLayout.Visibility = ViewStates.Visible;
                 Centre centre = MainActivity.Database.Centre(contributor.ContributorCentreGuid);
 
-                var myJsonString = new StreamReader(Activity.Assets.Open("facilities.json")).ReadToEnd();
+                using var facilityReader = new StreamReader(Activity.Assets.Open("facilities.json"));
+                var myJsonString = facilityReader.ReadToEnd();
                 List<Facility> incomingFacilities = JsonConvert.DeserializeObject<List<Facility>>(myJsonString);
 
                 var filteredFacilities = from x in incomingFacilities
@@ -2107,7 +2108,9 @@ namespace LanleLio.Droid
                     var referralIndex = Convert.ToInt32(((Button)sender).Tag);
                     if (referralIndex <= currentCase.Referrals.Count - 1)
                     {
+                        populateReferralsScreenToModel();
                         currentCase.Referrals.RemoveAt(referralIndex);
+                        mReferredDetailsWrapper.RemoveAllViews();
                         loadReferrals();
                     }
                 };
@@ -2723,7 +2726,7 @@ namespace LanleLio.Droid
                 if (mBirthLength.Text != "")
                 {
                     decimal tempLengthToSet = 0;
-                    bool tryParseOk = Decimal.TryParse(mBirthLength.Text, NumberStyles.Any, CultureInfo.CreateSpecificCulture("en-US"), out tempLengthToSet);
+                    bool tryParseOk = Decimal.TryParse(mBirthLength.Text.Replace(',', '.'), NumberStyles.Any, CultureInfo.CreateSpecificCulture("en-US"), out tempLengthToSet);
                     if (tryParseOk)
                     {
                         currentCase.Length = tempLengthToSet;
@@ -2732,7 +2735,7 @@ namespace LanleLio.Droid
                 if (mHeadCircumference.Text != "")
                 {
                     decimal tempCirmcumferenceToSet = 0;
-                    bool tryParseOk = Decimal.TryParse(mHeadCircumference.Text, NumberStyles.Any, CultureInfo.CreateSpecificCulture("en-US"), out tempCirmcumferenceToSet);
+                    bool tryParseOk = Decimal.TryParse(mHeadCircumference.Text.Replace(',', '.'), NumberStyles.Any, CultureInfo.CreateSpecificCulture("en-US"), out tempCirmcumferenceToSet);
                     if (tryParseOk)
                     {
                         currentCase.HeadCircumference = tempCirmcumferenceToSet;
@@ -2995,7 +2998,7 @@ namespace LanleLio.Droid
 
                 var alert = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
                 alert.SetTitle(Resource.String.observation_detail_not_registered_dialog_title);
-                alert.SetMessage(Resource.String.observation_detail_not_registered_dialog_title);
+                alert.SetMessage(Resource.String.observation_detail_not_registered_dialog_message);
                 alert.SetPositiveButton(Resource.String.message_ok, (senderAlert, args) =>
                 {
                 });
@@ -3013,6 +3016,8 @@ namespace LanleLio.Droid
             Android.Util.Log.Info(LOGFLOW, "Observation Detail OnSaveInstanceState");
             string jsonText = JsonConvert.SerializeObject(observation);
             outState.PutString(OBSERVATIONDETAIL, jsonText);
+            outState.PutString(CASEDETAIL, JsonConvert.SerializeObject(currentCase));
+            outState.PutInt(NAVIGATIONID, navigationIdToPopBackTo);
             base.OnSaveInstanceState(outState);
         }
 
@@ -3286,6 +3291,10 @@ namespace LanleLio.Droid
                                     {
                                         angleToRotateMatrix = 180;
                                     }
+                                    else if (orientation == (int)Android.Media.Orientation.Rotate270)
+                                    {
+                                        angleToRotateMatrix = 270;
+                                    }
 
 
                                     using (Android.Graphics.Bitmap rotatedBitmap = BitmapHelpers.RotateImage(bitmap, angleToRotateMatrix))
@@ -3482,6 +3491,10 @@ namespace LanleLio.Droid
                             else if (orientation == (int)Android.Media.Orientation.Rotate180)
                             {
                                 angleToRotateMatrix = 180;
+                            }
+                            else if (orientation == (int)Android.Media.Orientation.Rotate270)
+                            {
+                                angleToRotateMatrix = 270;
                             }
 
 

@@ -15,10 +15,13 @@ namespace LanleLio.Droid
         {
             base.OnCreate(savedInstanceState);
 
-            VideoInfo video = JsonConvert.DeserializeObject<VideoInfo>(Intent.GetStringExtra(OBSERVATIONVIDEOMODEL));
-            SupportFragmentManager.BeginTransaction()
-                .Add(Android.Resource.Id.Content, VideoPlayerFragment.newInstance(video, 0))
-                .Commit();
+            if (savedInstanceState == null)
+            {
+                VideoInfo video = JsonConvert.DeserializeObject<VideoInfo>(Intent.GetStringExtra(OBSERVATIONVIDEOMODEL));
+                SupportFragmentManager.BeginTransaction()
+                    .Add(Android.Resource.Id.Content, VideoPlayerFragment.newInstance(video, 0))
+                    .Commit();
+            }
         }
     }
 }

@@ -19,13 +19,16 @@ namespace LanleLio.Droid
         {
             base.OnCreate(savedInstanceState);
 
-            AndroidX.Fragment.App.Fragment fragment;
-            fragment = RegisterFragment.NewInstance(new Guid(Intent.GetStringExtra(RegisterFragment.LOCALCONTRIBUTORUUID)));
+            if (savedInstanceState == null)
+            {
+                AndroidX.Fragment.App.Fragment fragment;
+                fragment = RegisterFragment.NewInstance(new Guid(Intent.GetStringExtra(RegisterFragment.LOCALCONTRIBUTORUUID)));
 
 
-            SupportFragmentManager.BeginTransaction()
-                            .Add(Android.Resource.Id.Content, fragment)
-                            .Commit();
+                SupportFragmentManager.BeginTransaction()
+                                .Add(Android.Resource.Id.Content, fragment)
+                                .Commit();
+            }
 
         }
 

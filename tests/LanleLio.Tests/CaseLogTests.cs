@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -117,18 +118,31 @@ namespace LanleLio.Tests
 			var a2 = AddCase(ann, "A2", 0, "Q05");
 			AddCase(ann, "A3", 0, "Q02");
 
-			Upload(0, 1);
-			Assert.Contains("== dialog: Upload cases", Screen);
-			var result = UploadResult();
+			// A phone set to Thai counts years in the Buddhist era; the server is sent Gregorian dates all the same.
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+			string result;
+			try
+			{
+				Upload(0, 1);
+				Assert.Contains("== dialog: Upload cases", Screen);
+				result = UploadResult();
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 			Assert.Contains("Upload Finished", result);
 			Assert.Contains("Photos/videos Uploaded:(2)", result);
 
 			var online = Server.Cases.Where(k => k.UploadCaseUUID == a1.CaseGUID || k.UploadCaseUUID == a2.CaseGUID).ToList();
 			Assert.Equal(new[] { "A1", "A2" }, online.Select(k => k.CaseReference).OrderBy(r => r));
 			Assert.All(online, k => Assert.Equal(ann.OnlineContributorGUID, k.OnlineContributorUUID));
+			Assert.Equal(a1.CaseDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), online.Single(k => k.CaseReference == "A1").CaseDate);
 			var ids = online.Select(k => k.OnlineCaseUUID).ToList();
 			var observations = Server.Observations.Where(o => ids.Contains(o.OnlineCaseUUID)).ToList();
 			Assert.Equal(new[] { "Q02", "Q03.9", "Q05" }, observations.Select(o => o.ICDCode).OrderBy(c => c));
+			Assert.All(observations, o => Assert.StartsWith(a1.CaseDate.Year + "-", o.ObservationDate));
 			var photos = Server.Photos.Where(p => observations.Any(o => o.OnlineObservationUUID == p.OnlineObservationUUID)).ToList();
 			Assert.Equal(2, photos.Count);
 			Assert.All(photos, p => Assert.Equal(new byte[] { 0xFF, 0xD8, 0, 0xFF, 0xD9 }, p.Content));
@@ -248,7 +262,8 @@ namespace LanleLio.Tests
 			Do("tap squaddRecordListView 0", "tap mCaseEdit");
 			Assert.Contains("== CaseExtrasActivity", Screen);
 			Do("type reference C1-b", "type age 12", "pick outcomeGender 1", "pick registerFacility 1", "type maternalId M-77", "pick maternalDetailsEthnicity 1",
-				"pick outcomeReferred 1", "type referral_row_details Paediatric surgery", "pick caseCounsellingGivenBy 2",
+				"pick outcomeReferred 1", "type referral_row_details Surgery", "tap caseExtrasAddOutcome", "type referral_row_details Paediatric surgery",
+				"tap referral_row_deletebutton 1", "type outcomeHeadCircumference 33,5", "pick caseCounsellingGivenBy 2",
 				"type caseAdditionalNotes Seen twice", "tap updateCaseExtras");
 
 			var kase = Db.GetCase("C1-b");
@@ -261,6 +276,7 @@ namespace LanleLio.Tests
 			Assert.Equal("Seen twice", kase.AdditionalNotes);
 			Assert.Equal("C1-b", Db.GetObservationLogsFromCaseUUID(kase.CaseUUID).Single().CaseReference);
 			Assert.Equal("Paediatric surgery", kase.Referrals.Single().ReferralDetails);
+			Assert.Equal(33.5m, kase.HeadCircumference);
 			Assert.Equal("Nurse", kase.CounsellingGivenBy.Single().CounsellingGivenBy);
 
 			Assert.Contains("== ObservationLogActivity", Screen);

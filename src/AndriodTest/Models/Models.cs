@@ -439,12 +439,12 @@ namespace LanleLio
 		[JsonProperty(PropertyName = "CaseDate")]
 		public string CaseDateString
 		{
-			get { return this.caseDate.ToString("yyyy-MM-dd HH:mm:ss"); }
+			get { return this.caseDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture); }
 			set
 			{
 				String sCaseDate = value;
 				DateTime dCaseDate = new DateTime();
-				var dateTimeProvider = System.Globalization.CultureInfo.CurrentCulture;
+				var dateTimeProvider = System.Globalization.CultureInfo.InvariantCulture;
 				DateTime.TryParseExact(sCaseDate, "yyyy-MM-dd HH:mm:ss", dateTimeProvider, System.Globalization.DateTimeStyles.None, out dCaseDate);
 				if (dCaseDate > new DateTime(1979, 1, 1) && this.caseDate < new DateTime(1979, 1, 1))
 				{
@@ -652,12 +652,12 @@ namespace LanleLio
 		[JsonProperty(PropertyName = "ObservationDate")]
 		public string ObservationDateString
 		{
-			get { return this.observationDate.ToString("yyyy-MM-dd HH:mm:ss"); }
+			get { return this.observationDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture); }
 			set
 			{
 				String sCaseDate = value;
 				DateTime dCaseDate = new DateTime();
-				var dateTimeProvider = System.Globalization.CultureInfo.CurrentCulture;
+				var dateTimeProvider = System.Globalization.CultureInfo.InvariantCulture;
 				DateTime.TryParseExact(sCaseDate, "yyyy-MM-dd HH:mm:ss", dateTimeProvider, System.Globalization.DateTimeStyles.None, out dCaseDate);
 				if (dCaseDate > new DateTime(1979, 1, 1) && this.observationDate < new DateTime(1979, 1, 1))
 				{

@@ -144,14 +144,14 @@ namespace LanleLio.Droid
 
             changeEditState(false);
 
-            if (GlobalClass.UsesExtraCaseFields(GlobalClass.CurrentContributor.InstitutionCode))
+            if (GlobalClass.CurrentContributor != null && GlobalClass.UsesExtraCaseFields(GlobalClass.CurrentContributor.InstitutionCode))
             {
                 mTermTypeBirthTypeWrapper.Visibility = ViewStates.Gone;
             }
 
             mCaseEditBtn.Click += (a, c) =>
             {
-                if (GlobalClass.UsesExtraCaseFields(GlobalClass.CurrentContributor.InstitutionCode))
+                if (GlobalClass.CurrentContributor != null && GlobalClass.UsesExtraCaseFields(GlobalClass.CurrentContributor.InstitutionCode))
                 {
                     Intent intent = new Intent(this.Activity, typeof(CaseExtrasActivity));
                     var caseModelToJson = JsonConvert.SerializeObject(currentCase);
@@ -184,6 +184,7 @@ namespace LanleLio.Droid
                         var oldBirthType = currentCase.BirthType;
                         var oldTermType = currentCase.TermType;
                         var oldCaseRef = currentCase.CaseReference;
+                        var oldGender = currentCase.Gender;
 
                         currentCase.AgeInDays = ageint;
                         currentCase.BirthType = mBirthTypeSpinner.SelectedItem.ToString();
@@ -215,6 +216,7 @@ namespace LanleLio.Droid
                             currentCase.BirthType = oldBirthType;
                             currentCase.TermType = oldTermType;
                             currentCase.CaseReference = oldCaseRef;
+                            currentCase.Gender = oldGender;
 
                             showErrorMessage = true;
                             messageToShow = Context.Resources.GetString(Resource.String.caseform_duplicateweekno);
@@ -298,7 +300,7 @@ namespace LanleLio.Droid
             mTermTypeSpinner.Enabled = editing;
             mStandardSexOfBabySpinner.Enabled = editing;
 
-            if (GlobalClass.UsesExtraCaseFields(GlobalClass.CurrentContributor.InstitutionCode))
+            if (GlobalClass.CurrentContributor != null && GlobalClass.UsesExtraCaseFields(GlobalClass.CurrentContributor.InstitutionCode))
             {
                 if (editing)
                 {

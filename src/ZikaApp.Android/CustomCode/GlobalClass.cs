@@ -298,11 +298,11 @@ namespace LanleLio.Droid
         {
             get
             {
-                return reloadCasesList;
+                return reloadObservationList;
             }
             set
             {
-                reloadCasesList = value;
+                reloadObservationList = value;
             }
         }
 

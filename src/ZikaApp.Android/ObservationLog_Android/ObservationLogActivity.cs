@@ -12,11 +12,14 @@ namespace LanleLio.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            var frag = ObservationLogFragment.NewInstance(this.Intent.GetStringExtra(CASEREFERENCE));
+            if (savedInstanceState == null)
+            {
+                var frag = ObservationLogFragment.NewInstance(this.Intent.GetStringExtra(CASEREFERENCE));
 
-            this.SupportFragmentManager.BeginTransaction()
-                   .Add(Android.Resource.Id.Content, frag)
-                   .Commit();
+                this.SupportFragmentManager.BeginTransaction()
+                       .Add(Android.Resource.Id.Content, frag)
+                       .Commit();
+            }
         }
     }
 

@@ -75,5 +75,6 @@ namespace Android.Media
 	{
 		Rotate180 = 3,
 		Rotate90 = 6,
+		Rotate270 = 8,
 	}
 }

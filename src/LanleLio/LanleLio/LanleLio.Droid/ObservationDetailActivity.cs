@@ -44,7 +44,7 @@ namespace LanleLio.Droid
             }
             long caseID = Intent.GetLongExtra("", 0);
             bool fromedit = Intent.GetBooleanExtra(FROMOBSERVATIONLOG, false);
-            if (observationLog != null && caseTemp != null)
+            if (savedInstanceState == null && observationLog != null && caseTemp != null)
             {
                 if (observationLog == null || observationLog.ICDCode != "")
                 {

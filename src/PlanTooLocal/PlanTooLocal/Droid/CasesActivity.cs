@@ -15,8 +15,11 @@ namespace LanleLio.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            AndroidX.Fragment.App.Fragment fragment = CasesFragment.NewInstance(new Guid(Intent.GetStringExtra(CasesFragment.LOCALCONTRIBUTORUUID)));
-            SupportFragmentManager.BeginTransaction().Add(Android.Resource.Id.Content, fragment).Commit();
+            if (savedInstanceState == null)
+            {
+                AndroidX.Fragment.App.Fragment fragment = CasesFragment.NewInstance(new Guid(Intent.GetStringExtra(CasesFragment.LOCALCONTRIBUTORUUID)));
+                SupportFragmentManager.BeginTransaction().Add(Android.Resource.Id.Content, fragment).Commit();
+            }
         }
     }
 }
