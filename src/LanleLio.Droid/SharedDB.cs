@@ -300,7 +300,7 @@ namespace LanleLio
                 {
                     var inresult = Insert(videoInfo);
 
-                    var theVidInfo = Table<VideoInfo>().FirstOrDefault(x => x.VideoId == inresult);
+                    var theVidInfo = Table<VideoInfo>().FirstOrDefault(x => x.VideoId == videoInfo.VideoId);
 
                     return theVidInfo;
                 }

@@ -228,7 +228,7 @@ namespace LanleLio.Droid
                     howToUseTheAppActivity.GotoSyndromeTab();
                     return true;
                 }
-                else if (request.Url.Path.Contains("VideosTab") || request.Url.Path.Contains("VideoTab"))
+                else if (request.Url.Path.Contains("VideosTab") || request.Url.Path.Contains("VideoTab") || request.Url.Path.Contains("ExaminationTab"))
                 {
                     howToUseTheAppActivity.GotoVideoTab();
                     return true;

@@ -122,7 +122,10 @@ namespace LanleLio.Droid
                     }
                 }
                 if (videoId > 0)
+                {
+                    mDownloadAllBtn.Enabled = false;
                     setWebClientDownload(videoId, "true");
+                }
             };
 
             // for the grid
@@ -278,8 +281,10 @@ namespace LanleLio.Droid
             if (downloadall == "true")
             {
                 // Onto the next video then
-                if (foundnext && videoIdapi > 0)
+                if (foundnext && videoIdapi > 0 && e.Error == null && !e.Cancelled)
                     setWebClientDownload(videoIdapi, downloadall);
+                else
+                    mDownloadAllBtn.Enabled = true;
             }
 
             mVideoCountLbl.Text = "(" + homanyDownloaded.ToString() + "/" + outOfHowMany.ToString() + ") ";

@@ -49,6 +49,7 @@ namespace LanleLio.Droid
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            navigationIdToPopBackTo = Arguments?.GetInt(NAVIGATIONID) ?? 0;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -120,6 +120,11 @@ namespace LanleLio.Tests
 			AssertSeverity("Severe microcephaly");
 			Do("type headmeasurement_2 4");
 			AssertSeverity("Microcephaly");
+			Do("type headmeasurement_1 33");
+			AssertSeverity("No microcephaly");
+
+			Do("type agegestationatbirth_1 41", "pick sexofbaby 3", "type headmeasurement_1 31", "type headmeasurement_2 0");
+			AssertSeverity("Microcephaly");
 
 			Do("type agegestationatbirth_1 ");
 			AssertSeverity("Insufficient data");

@@ -66,6 +66,7 @@ namespace LanleLio.Tests
 			try
 			{
 				Do("dialog Download", "tap videoList 0", "dialog Yes");
+				Do("tap downloadAllBtn");
 			}
 			finally
 			{
@@ -75,6 +76,7 @@ namespace LanleLio.Tests
 			Assert.False(Db.GetVideo(1).LocalFileExists);
 			Assert.Contains("TextView #videoCountLbl \"(0/3) \"", Screen);
 			Assert.DoesNotContain("\"Downloaded\"", Screen);
+			Assert.DoesNotContain("#downloadAllBtn \"Download all\" [disabled]", Screen);
 
 			Do("tap videoList 0");
 			Assert.Contains("== dialog: Video not downloaded", Screen);
@@ -93,6 +95,8 @@ namespace LanleLio.Tests
 			Assert.Contains("item #navigation_biology \"Syndromes\" [selected]", Screen);
 			Do("back", "link webview VideoTab");
 			Assert.Contains("ListView #videoList (3 items)", Screen);
+			Assert.Contains("item #navigation_activity \"Examination videos\" [selected]", Screen);
+			Do("back", "link webview ExaminationTab");
 			Assert.Contains("item #navigation_activity \"Examination videos\" [selected]", Screen);
 
 			Do("back", "link webview ObservationLog");

@@ -413,7 +413,7 @@ namespace LanleLio.Droid
 
 			// Add listener to scroll right
 			mScrollRightBtn.Click += (a, c) => {
-				mHsv.ScrollBy(tableCellSize, 0);
+				mHsv.ScrollBy(ConvertDpToPixels(tableCellSize), 0);
 			};
 
 			if (referenceStr != "")
@@ -683,6 +683,12 @@ namespace LanleLio.Droid
         {
             GlobalClass.ResumedOrPaused(false, "ICDDetailView");
             base.OnStop();
+        }
+
+        public override void OnDestroyView()
+        {
+            alreadyLoadedOnce = false;
+            base.OnDestroyView();
         }
 
         public override void OnStart()

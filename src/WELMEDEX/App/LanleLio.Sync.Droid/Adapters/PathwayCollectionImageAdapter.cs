@@ -84,6 +84,10 @@ namespace LanleLio.Droid
 			{
 				imageView.SetImageResource(idres);
 			}
+			else
+			{
+				imageView.SetImageResource(0);
+			}
 
 			return imageView;
 

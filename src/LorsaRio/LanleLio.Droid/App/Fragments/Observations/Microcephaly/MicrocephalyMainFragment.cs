@@ -58,6 +58,7 @@ namespace LanleLio.Droid
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            navigationIdToPopBackTo = Arguments?.GetInt(NAVIGATIONID) ?? 0;
 
         }
 
@@ -639,6 +640,10 @@ namespace LanleLio.Droid
                             {
                                 currentGender = Gender.Female;
                             }
+                            if (ageInWeeks >= 33 && currentGender != Gender.Indeterminate)
+                            {
+                                severity = MicrocephalySeverity.NOMicrocephaly;
+                            }
                             if (ageInWeeks > 40)
                             {
 
@@ -667,7 +672,7 @@ namespace LanleLio.Droid
                                 else
                                 {
                                     //indeterminate
-                                    if (headCircumference <= 31.5)
+                                    if (headCircumference <= 30.3)
                                     {
                                         severity = MicrocephalySeverity.SevereMicrocephaly;
                                     }
