@@ -23,11 +23,15 @@ namespace LanleLio.Droid
                 {
                     return;
                 }
-                var shiftMode = menuView.Class.GetDeclaredField("mShiftingMode");
-                shiftMode.Accessible = true;
-                shiftMode.SetBoolean(menuView, enableShiftMode);
-                shiftMode.Accessible = false;
-                shiftMode.Dispose();
+                try
+                {
+                    var shiftMode = menuView.Class.GetDeclaredField("mShiftingMode");
+                    shiftMode.Accessible = true;
+                    shiftMode.SetBoolean(menuView, enableShiftMode);
+                    shiftMode.Accessible = false;
+                    shiftMode.Dispose();
+                }
+                catch (Exception) { }
 
                 for (int i = 0; i < menuView.ChildCount; i++)
                 {

@@ -43,7 +43,7 @@ namespace LanleLio
                         //Setup the Rest Client and URL before calling it
                         Uri webService = new Uri(baseUrl);
 
-                        var httpClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler())
+                        using var httpClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler())
                         {
                             BaseAddress = webService
                         };
@@ -183,7 +183,7 @@ namespace LanleLio
                     //Setup the Rest Client and URL before calling it
                     Uri webService = new Uri(baseUrl);
 
-                    var httpClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler())
+                    using var httpClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler())
                     {
                         BaseAddress = webService
                     };

@@ -36,7 +36,7 @@ namespace LanleLio
 
                     Uri webService = new Uri(baseUrl);
 
-                    var httpClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler())
+                    using var httpClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler())
                     {
                         BaseAddress = webService
                     };
@@ -206,7 +206,7 @@ namespace LanleLio
 
                     Uri webService = new Uri(baseUrl);
 
-                    var httpClient = new HttpClient()
+                    using var httpClient = new HttpClient()
                     {
                         BaseAddress = webService
                     };

@@ -52,6 +52,11 @@ namespace LanleLio.Tests
 			Do("menu navigation_biology", "menu navigation_babies");
 
 			Assert.Contains("#newBornFigure", Screen);
+
+			Do("back");
+			Assert.Contains("item #navigation_biology \"Syndromes\" [selected]", Screen);
+			Do("menu navigation_babies");
+			Assert.Contains("#newBornFigure", Screen);
 		}
 
 		[Fact]

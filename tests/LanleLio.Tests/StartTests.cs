@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using AndroidHost;
 using Xunit;
@@ -56,6 +57,17 @@ namespace LanleLio.Tests
 			Assert.True(Db.IsValidCode("2AMB4T5"));
 			Assert.DoesNotContain(Db.Table<ICDCodes>().ToList(), c => c.TitleText == "stale");
 			Assert.Null(Db.GetVideo(1));
+		}
+
+		[Fact]
+		public void ADatabaseThatCannotBeReadShowsTheStartError()
+		{
+			Db.Close();
+			File.WriteAllText(SharedDB.DataBaseFilePath, new string('x', 4096));
+
+			Phone.Start();
+
+			Assert.Contains("== dialog: start  Error", Screen);
 		}
 	}
 }

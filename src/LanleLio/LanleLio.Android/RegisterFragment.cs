@@ -484,12 +484,12 @@ namespace LanleLio.Droid
                     break;
                 }
             }
-            if (centres.Count >= 0)
+            if (centres.Count > 0)
             {
                 this.mCentreSpinner.SetSelection(selectedCentrePos);
+                currentSelectedCentreName = centreNames[selectedCentrePos];
+                currentSelectedCentreGuid = centreGuid[selectedCentrePos];
             }
-            currentSelectedCentreName = centreNames[selectedCentrePos];
-            currentSelectedCentreGuid = centreGuid[selectedCentrePos];
         }
 
 
@@ -835,7 +835,7 @@ namespace LanleLio.Droid
                             var baseURL = GlobalClass.BaseWebApiURLDomain(contributor.InstitutionCode);
 
                             var uri = new Uri(baseURL);
-                            var httpClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler());
+                            using var httpClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler());
                             httpClient.BaseAddress = uri;
 
                             bool update = false;

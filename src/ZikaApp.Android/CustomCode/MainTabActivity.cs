@@ -173,6 +173,11 @@ namespace LanleLio.Droid
         public override void OnBackPressed()
         {
             base.OnBackPressed();
+            var shownTab = SupportFragmentManager.FindFragmentById(Resource.Id.frameLayoutContainer);
+            if (shownTab != null)
+            {
+                this.currentTabResourceId = shownTab == birthDefectBabyFragment ? Resource.Id.navigation_babies : shownTab == newbornExaminationVideoFragment ? Resource.Id.navigation_activity : Resource.Id.navigation_biology;
+            }
             if (this.currentTabResourceId != 0)
             {
                 bottomNavigation.SelectedItemId = this.currentTabResourceId;

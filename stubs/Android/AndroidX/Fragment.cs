@@ -348,6 +348,11 @@ namespace AndroidX.Fragment.App
 			return Added.LastOrDefault(f => f.Tag == tag) ?? retained.LastOrDefault(f => f.Tag == tag);
 		}
 
+		public Fragment FindFragmentById(int id)
+		{
+			return Added.LastOrDefault(f => f.ContainerId == id);
+		}
+
 		public IBackStackEntry GetBackStackEntryAt(int index)
 		{
 			return backStack[index];

@@ -241,7 +241,7 @@ namespace LanleLio.Droid
                 AndroidX.Fragment.App.Fragment fragment = MainMenuFragment.NewInstance();
                 SupportFragmentManager.BeginTransaction().Add(Android.Resource.Id.Content, fragment).Commit();
             }
-            catch (Java.Lang.Exception e)
+            catch (Exception e)
             {
                 var builder = new Android.App.AlertDialog.Builder(this);
 
