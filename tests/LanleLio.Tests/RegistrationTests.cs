@@ -139,6 +139,7 @@ namespace LanleLio.Tests
 			Assert.Single(Db.GetContributors());
 			Do("tap button_delete_contributor", "dialog Yes");
 			Assert.Empty(Db.GetContributors());
+			Assert.False(GlobalClass.IsCurrentContributorValid);
 			Assert.Empty(Db.GetCases(bo.LocalContributorUUID));
 			Assert.Empty(Db.Table<ObservationLog>().ToList());
 		}

@@ -352,6 +352,7 @@ namespace LanleLio.Droid
                     }
 
                     MainActivity.Database.DeleteContributor(this.contributor);
+                    GlobalClass.CurrentContributor = new Contributor();
                     this.contributor = MainActivity.Database.GetContributorByUUID(this.contributor.LocalContributorUUID);
                     this.loadContributor();
                 });
