@@ -174,9 +174,10 @@ namespace LanleLio.Droid
         {
             base.OnBackPressed();
             var shownTab = SupportFragmentManager.FindFragmentById(Resource.Id.frameLayoutContainer);
-            if (shownTab != null)
+            var shownTabId = shownTab == birthDefectBabyFragment ? Resource.Id.navigation_babies : shownTab == newbornExaminationVideoFragment ? Resource.Id.navigation_activity : Resource.Id.navigation_biology;
+            if (shownTab != null && shownTabId != bottomNavigation.SelectedItemId)
             {
-                this.currentTabResourceId = shownTab == birthDefectBabyFragment ? Resource.Id.navigation_babies : shownTab == newbornExaminationVideoFragment ? Resource.Id.navigation_activity : Resource.Id.navigation_biology;
+                this.currentTabResourceId = shownTabId;
             }
             if (this.currentTabResourceId != 0)
             {
