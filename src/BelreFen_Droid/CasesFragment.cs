@@ -228,7 +228,7 @@ namespace LanleLio.Droid
                             endPoint = "/ubomi/api/Cases/UploadCase";
                         }
 
-                        using var handler = new AndroidClientHandler();
+                        var handler = new AndroidClientHandler();
 
 
                         using var client = new HttpClient(handler);

@@ -65,8 +65,7 @@ namespace LanleLio.Tests
 			Console.SetOut(log);
 			try
 			{
-				Do("dialog Download", "tap videoList 0", "dialog Yes");
-				Do("tap downloadAllBtn");
+				Do("dialog Download", "tap videoList 0", "dialog Yes", "tap downloadAllBtn");
 			}
 			finally
 			{
