@@ -10,7 +10,7 @@ using Xunit;
 
 namespace LanleLio.Tests
 {
-	// J13, J13b, J14: the case log (list, open, edit, case extras, delete, upload).
+	// The case log (list, open, edit, case extras, delete, upload).
 	public class CaseLogTests : AppTest
 	{
 		public CaseLogTests()

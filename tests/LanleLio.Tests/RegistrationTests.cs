@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LanleLio.Tests
 {
-	// J2 log in, J3 register, J3b update and delete, J18 usage analytics: from the main menu's Register/Login.
+	// Log in, register, update and delete, usage analytics: from the main menu's Register/Login.
 	public class RegistrationTests : AppTest
 	{
 		const string Rahima = "6b1f3c2e-8d4a-4f0e-9a57-2c9e1d7b4a10";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace LanleLio.Tests
 {
-	// The Syndromes tab (J6), the congenital Zika pages (J7) and the microcephaly assessment (J8).
+	// The Syndromes tab, the congenital Zika pages and the microcephaly assessment.
 	public class SyndromeZikaMicrocephalyTests : AppTest
 	{
 		public SyndromeZikaMicrocephalyTests()

@@ -1,5 +1,5 @@
 // Stand-in for Android.Views.LayoutInflater and MenuInflater: build view trees from Resources/layout/NAME.xml and
-// menus from Resources/menu/NAME.xml (the attributes listed in DESIGN.md; the rest is ignored).
+// menus from Resources/menu/NAME.xml (the attributes that the layouts use; the rest is ignored).
 using System;
 using System.Collections.Generic;
 using System.Linq;
