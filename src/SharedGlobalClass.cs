@@ -12,10 +12,10 @@ namespace LanleLio
         }
 
 
-        public static string PREApiString(string referencecode, string baseUrl)
+        public static string PREApiString(string institutionCode, string baseUrl)
         {
             //Have set up a extra API for one institution. Right now only this institution code makes use of this API.
-            if (referencecode.ToUpper() == "2AMB4T5" && !baseUrl.Contains("bio-medical") && !baseUrl.Contains("203.0.113.26"))
+            if (institutionCode.ToUpper() == "2AMB4T5" && !baseUrl.Contains("bio-medical") && !baseUrl.Contains("203.0.113.26"))
             {
                 return "/ubomi";
             }

@@ -655,13 +655,13 @@ namespace LanleLio
 			get { return this.observationDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture); }
 			set
 			{
-				String sCaseDate = value;
-				DateTime dCaseDate = new DateTime();
+				String sObservationDate = value;
+				DateTime dObservationDate = new DateTime();
 				var dateTimeProvider = System.Globalization.CultureInfo.InvariantCulture;
-				DateTime.TryParseExact(sCaseDate, "yyyy-MM-dd HH:mm:ss", dateTimeProvider, System.Globalization.DateTimeStyles.None, out dCaseDate);
-				if (dCaseDate > new DateTime(1979, 1, 1) && this.observationDate < new DateTime(1979, 1, 1))
+				DateTime.TryParseExact(sObservationDate, "yyyy-MM-dd HH:mm:ss", dateTimeProvider, System.Globalization.DateTimeStyles.None, out dObservationDate);
+				if (dObservationDate > new DateTime(1979, 1, 1) && this.observationDate < new DateTime(1979, 1, 1))
 				{
-					this.observationDate = dCaseDate;
+					this.observationDate = dObservationDate;
 				}
 			}
 		}

@@ -277,11 +277,11 @@ namespace LanleLio
 
 
             //the file OnDisk is not linked to a video
-            foreach (var fileIdx in filesOnDisk)
+            foreach (var fileName in filesOnDisk)
             {
-                if (!fileInDbCheck.Contains(fileIdx))
+                if (!fileInDbCheck.Contains(fileName))
                 {
-                    File.Delete(Path.Combine(VideoLocation, fileIdx));
+                    File.Delete(Path.Combine(VideoLocation, fileName));
                 }
             }
 
@@ -356,14 +356,14 @@ namespace LanleLio
 
                     Guid myGuid = Guid.NewGuid();
                     string guidString = myGuid.ToString();
-                    var haveGotoueGuid = false;
+                    var haveUniqueGuid = false;
 
-                    while (!haveGotoueGuid)
+                    while (!haveUniqueGuid)
                     {
                         var theOberservationLog = Table<ObservationLog>().FirstOrDefault(x => x.ObservationLogUUID == guidString);
                         if (theOberservationLog == null)
                         {
-                            haveGotoueGuid = true;
+                            haveUniqueGuid = true;
                         }
                         else
                         {
@@ -377,13 +377,13 @@ namespace LanleLio
 
                     var inresult = Insert(observationLog);
 
-                    var thisLogs = Table<ObservationLog>().FirstOrDefault(x => x.ObservationLogUUID == guidString);
+                    var savedLog = Table<ObservationLog>().FirstOrDefault(x => x.ObservationLogUUID == guidString);
 
-                    observationLog.Id = thisLogs.Id;
+                    observationLog.Id = savedLog.Id;
 
                     var refreshResults = GetObservationLogs(observationLog.CaseReference);
 
-                    return thisLogs;
+                    return savedLog;
                 }
             }
         }
@@ -526,14 +526,14 @@ namespace LanleLio
                 {
                     Guid myGuid = Guid.NewGuid();
                     string guidString = myGuid.ToString();
-                    var haveGotoueGuid = false;
+                    var haveUniqueGuid = false;
 
-                    while (!haveGotoueGuid)
+                    while (!haveUniqueGuid)
                     {
                         var theCase = Table<Cases>().FirstOrDefault(x => x.CaseUUID == guidString);
                         if (theCase == null)
                         {
-                            haveGotoueGuid = true;
+                            haveUniqueGuid = true;
                         }
                         else
                         {
@@ -1085,22 +1085,22 @@ namespace LanleLio
                     var parentidInner = parentid;
                     var parentidOuter = parentid;
 
-                    if (parentid == 13)  // 13 to 04
+                    if (parentid == (int)BodyPart.UpperLimb)  // 13 to 04
                         {
                             parentidInner = 4;
                             parentidOuter = 5;
                     }
-                    else if (parentid == 14)  // 14 to 11
+                    else if (parentid == (int)BodyPart.LowerLimb)  // 14 to 11
                         {
                             parentidInner = 11;
                             parentidOuter = 9;
                     }
-                    else if (parentid == 12) // 12 to 12
+                    else if (parentid == (int)BodyPart.EarAndEye) // 12 to 12
                     {
                         parentidInner = 12;
                         parentidOuter = 29;
                     }
-                    else if (parentid == 8) // 8 to 8
+                    else if (parentid == (int)BodyPart.NoseAndMouth) // 8 to 8
                     {
                         parentidInner = 8;
                         parentidOuter = 29;
@@ -1243,11 +1243,11 @@ namespace LanleLio
             ubomi_Hospital_Facilities.Add("Umlazi D MOU");
             ubomi_Hospital_Facilities.Add("Umlazi U21 MOU");
 
-            List<string> countries = new List<string>() { "" };
-            countries.AddRange(ubomi_Health_PHCFacilities);
-            countries.AddRange(ubomi_Hospital_Facilities);
-            countries = countries.OrderBy(q => q).ToList();
-            return countries;
+            List<string> facilities = new List<string>() { "" };
+            facilities.AddRange(ubomi_Health_PHCFacilities);
+            facilities.AddRange(ubomi_Hospital_Facilities);
+            facilities = facilities.OrderBy(q => q).ToList();
+            return facilities;
         }
 
         public List<DocumentCheckListSimple> GetDocumentCheckListSimple(string idCode)

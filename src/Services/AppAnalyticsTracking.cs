@@ -106,16 +106,16 @@ namespace LanleLio
                 double.TryParse(database.GetAppInfo().AppVersion, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CreateSpecificCulture("en-US"), out appVersion);
 
                 //Get new contributors
-                List<Contributor> newContributors = (List<Contributor>)database.GetContributors();
+                List<Contributor> allContributors = database.GetContributors();
 
 
                 List<AppUsageTracking> onlyAddtheNewContributors = new List<AppUsageTracking>();
 
-                foreach (var contributor in newContributors)
+                foreach (var contributor in allContributors)
                 {
 
                     //if the last called date was less than 30 days ago then proceed
-                    if (overrideLasUpdateRule ? true : contributor.AppCountLastUpdatedOnline < DateTime.Now.AddDays(-30))
+                    if (overrideLasUpdateRule || contributor.AppCountLastUpdatedOnline < DateTime.Now.AddDays(-30))
                     {
                         onlyAddtheNewContributors.Add(
                                new AppUsageTracking()
@@ -140,7 +140,7 @@ namespace LanleLio
                     {
                         foreach (var item in returnedResponse.AppUsageTrackingResults)
                         {
-                            foreach (var updateCon in newContributors)
+                            foreach (var updateCon in allContributors)
                             {
                                 //If it is match then we can
                                 if (item.OnlineContributorUUID == updateCon.OnlineContributorUUID)

@@ -132,15 +132,15 @@ namespace LanleLio
                             if (centresResponse != null)
                             {
 
-                                foreach (var inst in centresResponse.Centres)
+                                foreach (var centre in centresResponse.Centres)
                                 {
-                                    inst.InstitutionUUID = dbInstitution.InstitutionUUID;
-                                    database.SaveCentre(inst);
+                                    centre.InstitutionUUID = dbInstitution.InstitutionUUID;
+                                    database.SaveCentre(centre);
 
                                     //Remove the local version fro the deletion check
                                     foreach (Centre localCentre in dbCentres)
                                     {
-                                        if (localCentre.CentreUUID == inst.CentreUUID)
+                                        if (localCentre.CentreUUID == centre.CentreUUID)
                                         {
                                             dbCentres.Remove(localCentre);
                                             break;

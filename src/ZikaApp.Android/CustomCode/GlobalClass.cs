@@ -127,15 +127,15 @@ namespace LanleLio.Droid
 
 
 
-        public static string BaseWebApiURLDomain(string referencecode)
+        public static string BaseWebApiURLDomain(string institutionCode)
         {
             return System.Environment.GetEnvironmentVariable("GBDDC_API_URL") ?? "https://dataapi.clinicsite.example";
         }
 
-        public static string PREApiString(string referencecode)
+        public static string PREApiString(string institutionCode)
         {
             var str = "";
-            if (referencecode.ToUpper() == "2AMB4T5" && !(BaseWebApiURLDomain(referencecode).Contains("clinicsite") || BaseWebApiURLDomain(referencecode).Contains("203.0.113.26")))
+            if (institutionCode.ToUpper() == "2AMB4T5" && !(BaseWebApiURLDomain(institutionCode).Contains("clinicsite") || BaseWebApiURLDomain(institutionCode).Contains("203.0.113.26")))
                 str = "/ubomi";
             return str;
         }
