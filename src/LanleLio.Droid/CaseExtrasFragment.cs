@@ -549,12 +549,12 @@ namespace LanleLio.Droid
 			mHistoryOfGeneticConditionDetailsWrapper = (LinearLayout)view.FindViewById(Resource.Id.maternalDetailsHistoryOfGeneticConditionDetailsWrapper);
 			mHistoryOfGeneticConditionSpinner = view.FindViewById<Spinner>(Resource.Id.maternalDetailsHistoryOfGeneticCondition);
 			mHistoryOfGeneticConditionSpinner.Touch += (s, e) => { clearFocus(); e.Handled = false; };
-			var adapterhgc = ArrayAdapter.CreateFromResource(
+			var adapterHistoryOfGeneticCondition = ArrayAdapter.CreateFromResource(
 					 Activity, Resource.Array.yes_no_question_array,
 					 Android.Resource.Layout.SimpleSpinnerItem);
 
-			adapterhgc.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-			mHistoryOfGeneticConditionSpinner.Adapter = adapterhgc;
+			adapterHistoryOfGeneticCondition.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
+			mHistoryOfGeneticConditionSpinner.Adapter = adapterHistoryOfGeneticCondition;
 
 			mHistoryOfGeneticConditionSpinner.ItemSelected += delegate (object sender, ItemSelectedEventArgs ev)
 			{
@@ -570,7 +570,7 @@ namespace LanleLio.Droid
 
 			mHistoryOfGeneticConditionDetailsET = view.FindViewById<EditText>(Resource.Id.maternalDetailsHistoryOfGeneticConditionDetails);
 
-			mHistoryOfGeneticConditionSpinner.SetSelection(adapterhgc.GetPosition(currentCase.HistoryOfGeneticCondition));
+			mHistoryOfGeneticConditionSpinner.SetSelection(adapterHistoryOfGeneticCondition.GetPosition(currentCase.HistoryOfGeneticCondition));
 
 			if (currentCase.HistoryOfGeneticCondition.ToLower() == "yes")
 			{
@@ -772,7 +772,6 @@ namespace LanleLio.Droid
 			};
 
 			mReferredSpinner = view.FindViewById<Spinner>(Resource.Id.outcomeReferred);
-			mGestationalAgeSpinner = view.FindViewById<Spinner>(Resource.Id.outcomeGestationalAge);
 			mReferredSpinner.Touch += (s, e) => { clearFocus(); e.Handled = false; };
 			var adapterReferred = ArrayAdapter.CreateFromResource(
 					 Activity, Resource.Array.refer_array,
@@ -1382,10 +1381,10 @@ namespace LanleLio.Droid
 						transaction.Remove(prev);
 					}
 
-					var datafragment = ModalPinFragment.NewInstance();
-					datafragment.goToNextStageCallback = saveCaseThenObservationWithContributor;
+					var pinFragment = ModalPinFragment.NewInstance();
+					pinFragment.goToNextStageCallback = saveCaseThenObservationWithContributor;
 
-					datafragment.Show(transaction, "dialog");
+					pinFragment.Show(transaction, "dialog");
 				}
 
 			}

@@ -60,9 +60,9 @@ namespace LanleLio.Droid
 
         public static CasesFragment NewInstance(Guid contributorGuid)
         {
-            var frag1 = new CasesFragment { Arguments = new Bundle() };
-            frag1.Arguments.PutString(LOCALCONTRIBUTORUUID, contributorGuid.ToString());
-            return frag1;
+            var fragment = new CasesFragment { Arguments = new Bundle() };
+            fragment.Arguments.PutString(LOCALCONTRIBUTORUUID, contributorGuid.ToString());
+            return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
@@ -164,21 +164,21 @@ namespace LanleLio.Droid
                 }
                 else
                 {
-                    var cmChk = new CentreManager(GlobalClass.BaseWebApiURLDomain(contributor.InstitutionCode), GlobalClass.AppUUID.ToString());
-                    var cenRsp = await cmChk.CheckCenters(GlobalClass.CurrentContributor.InstitutionCode);
-                    if (cenRsp != null)
+                    var centreManager = new CentreManager(GlobalClass.BaseWebApiURLDomain(contributor.InstitutionCode), GlobalClass.AppUUID);
+                    var centresResponse = await centreManager.CheckCenters(GlobalClass.CurrentContributor.InstitutionCode);
+                    if (centresResponse != null)
                     {
-                        if (cenRsp.UsesCentres==false)
+                        if (centresResponse.UsesCentres==false)
                         {
                             okToShowUpload = true;
                         }
-                        else if (cenRsp.UsesCentres==true)
+                        else if (centresResponse.UsesCentres==true)
                         {
 
                             string centreNamePlural = " centre ";
-                            if (!String.IsNullOrEmpty(cenRsp.CentreLabelName))
+                            if (!String.IsNullOrEmpty(centresResponse.CentreLabelName))
                             {
-                                centreNamePlural = cenRsp.CentreLabelName;
+                                centreNamePlural = centresResponse.CentreLabelName;
                             }
 
                             var builder = new AndroidX.AppCompat.App.AlertDialog.Builder(this.Activity);
@@ -215,9 +215,9 @@ namespace LanleLio.Droid
 
                 if (!String.IsNullOrEmpty(contributor.UserAppTokenU) && !String.IsNullOrEmpty(contributor.UserAppTokenP))
                 {
-                    var g1 = new Guid(contributor.UserAppTokenU);
-                    var g2 = new Guid(contributor.UserAppTokenP);
-                    if (g1 != Guid.Empty && g2 != Guid.Empty)
+                    var tokenUGuid = new Guid(contributor.UserAppTokenU);
+                    var tokenPGuid = new Guid(contributor.UserAppTokenP);
+                    if (tokenUGuid != Guid.Empty && tokenPGuid != Guid.Empty)
                     {
                         var endPoint = GlobalClass.PREApiString(contributor.InstitutionCode) + "/api/Cases/UploadCase";
                         var baseUri = new Uri(GlobalClass.BaseWebApiURLDomain(contributor.InstitutionCode));
@@ -317,10 +317,10 @@ namespace LanleLio.Droid
                                                             {
                                                                 //indicates that the server has been wiped
                                                                 //thus reset the status of all images to not confirmed - they will be uploaded again
-                                                                var tvD = MainActivity.Database.GetObservationImageData(lg.Id, lg.ObservationLogUUID.ToString());
-                                                                if (tvD != null)
+                                                                var imageDataList = MainActivity.Database.GetObservationImageData(lg.Id, lg.ObservationLogUUID.ToString());
+                                                                if (imageDataList != null)
                                                                 {
-                                                                    foreach(var tmpImgData in tvD)
+                                                                    foreach(var tmpImgData in imageDataList)
                                                                     {
                                                                         if(tmpImgData.ConfirmedUploaded)
                                                                         {
@@ -602,8 +602,8 @@ namespace LanleLio.Droid
 
         void OnListItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            var b = (sender as ListView);
-            var selectedItem = ((MyCustomListAdapter)b.Adapter).Items[e.Position];
+            var listView = (sender as ListView);
+            var selectedItem = ((MyCustomListAdapter)listView.Adapter).Items[e.Position];
             this.ShowCase(selectedItem.CaseReference);
         }
         void ShowCase(string caseReference)
@@ -697,9 +697,9 @@ namespace LanleLio.Droid
                         foreach (var ob in cs.ObservationLogs)
                         {
                             ob.ObservationDescription = "";
-                            var tvalphotos = MainActivity.Database.GetObservationImageData(ob.Id, ob.ObservationLogUUID);
-                            ob.ExpectedPhotosForObservation = tvalphotos.Count;
-                            expPhotosPerObs += tvalphotos.Count;
+                            var observationImages = MainActivity.Database.GetObservationImageData(ob.Id, ob.ObservationLogUUID);
+                            ob.ExpectedPhotosForObservation = observationImages.Count;
+                            expPhotosPerObs += observationImages.Count;
                         }
 
                         expectedPhotos += expPhotosPerObs;
@@ -710,10 +710,10 @@ namespace LanleLio.Droid
                     clreq.ExpectedObservationLogs = numExpectedObservations;
 
                     clreq.DontFailOnPhotoFail = false;
-                    double appV = 0;
-                    if (double.TryParse(MainActivity.Database.GetAppInfo().AppVersion, NumberStyles.Any, new CultureInfo("en-US"), out appV))
+                    double appVersion = 0;
+                    if (double.TryParse(MainActivity.Database.GetAppInfo().AppVersion, NumberStyles.Any, new CultureInfo("en-US"), out appVersion))
                     {
-                        clreq.AppVersion = appV;
+                        clreq.AppVersion = appVersion;
                     }
 
 
@@ -749,11 +749,11 @@ namespace LanleLio.Droid
 
         private async Task GetCurrentPermissionCompatAsync(int index)
         {
-            var permissiosStringIndex = PermissionsLocation[index];
+            var permission = PermissionsLocation[index];
             // Check if a permission has already been granted. If so, all is good and
             // the corresponding action for the requested permission can be performed.
 
-            if (ContextCompat.CheckSelfPermission(this.Activity, permissiosStringIndex) == Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(this.Activity, permission) == Permission.Granted)
             {
                 permissionStates[index] = true;
                 await DoCurrentFunctionAsync(index);
@@ -761,7 +761,7 @@ namespace LanleLio.Droid
             }
 
             // Permission has not been granted and must be requested.
-            if (ActivityCompat.ShouldShowRequestPermissionRationale(this.Activity, permissiosStringIndex))
+            if (ActivityCompat.ShouldShowRequestPermissionRationale(this.Activity, permission))
             {
                 // Provide an additional rationale to the user if the permission was not granted
                 // and the user would benefit from additional context for the use of the permission.

@@ -28,7 +28,7 @@ namespace LanleLio.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            Log.Info("flow", "ObservationDetailActivity OnCreate ");
+            Log.Info(LOGFLOW, "ObservationDetailActivity OnCreate ");
             ObservationLog observationLog = new ObservationLog();
             Cases caseTemp = new Cases();
 
@@ -42,14 +42,14 @@ namespace LanleLio.Droid
             {
                 caseTemp = JsonConvert.DeserializeObject<Cases>(jsonCase);
             }
-            long caseID = Intent.GetLongExtra("", 0);
-            bool fromedit = Intent.GetBooleanExtra(FROMOBSERVATIONLOG, false);
+            long navIdToPopback = Intent.GetLongExtra("", 0);
+            bool fromObservationLog = Intent.GetBooleanExtra(FROMOBSERVATIONLOG, false);
             if (savedInstanceState == null && observationLog != null && caseTemp != null)
             {
                 if (observationLog == null || observationLog.ICDCode != "")
                 {
-                    Log.Info("flow", "ObservationDetailActivity OnCreate load the fragment ");
-                    AndroidX.Fragment.App.Fragment newFragment = ObservationDetailFragment.NewInstance(observationLog, caseTemp, (int)caseID, fromedit);
+                    Log.Info(LOGFLOW, "ObservationDetailActivity OnCreate load the fragment ");
+                    AndroidX.Fragment.App.Fragment newFragment = ObservationDetailFragment.NewInstance(observationLog, caseTemp, (int)navIdToPopback, fromObservationLog);
 
                     SupportFragmentManager.BeginTransaction()
                     .Add(Android.Resource.Id.Content, newFragment)

@@ -43,7 +43,7 @@ namespace LanleLio.Droid
         private int navigationIdToPopBackTo = 0;
         private EditText mMotherReferenceCodeET, mAge, mReference, mNotes, mFacilityOtherET;
         private Button mRegisterBtn, mBarcodeScanBtn, mTakePhoto, mTakeVideo, mDeleteObservationBtn, mReturnToMainMenuBtn, mNewObservationBtn, mChangeIcdCodeBtn;
-        private TextView mIcdCode, mRegisterDetailsTitle, mReferenceTitle, mSandboxTitleMessage, mReferenceReadOnlyET, mSuggestionForTakingPhotoTextview, mNotesTitle;
+        private TextView mIcdCode, mRegisterDetailsTitle, mReferenceTitle, mSandboxTitleMessage, mReferenceReadOnly, mSuggestionForTakingPhotoTextview, mNotesTitle;
         private LinearLayout mMotherReferenceCodeWrapper, mLayoutScrollingImages, mCaseDetailsWrapper, mReferenceReadOnlyWrapper, mEthnicityOtherWrapper, mFacilityLayout, mFacilityOtherWrapper;
         private LinearLayout mFennovoWrapperUpper, mFennovoWrapperDetailOfBabyLower, mFennovoWrapperDetailOfBabyLower2, mFennovoWrapperDetailOfBabyLower3;
         private LinearLayout mHistoryOfGeneticConditionDetailsWrapper, mReferredDetailsWrapper, mDischargedDetailsWrapper, mDeceasedDetailsWrapper, mCounsellingDetailsWrapper, mInvestigationsPrenatalDetailsWrapper, mInvestigationsPostnatalDetailsWrapper;
@@ -192,24 +192,24 @@ namespace LanleLio.Droid
             }
             if (savedInstanceState != null)
             {
-                string derializeStr = savedInstanceState.GetString(OBSERVATIONDETAIL);
+                string serializedObservation = savedInstanceState.GetString(OBSERVATIONDETAIL);
 
 
 
-                if (!string.IsNullOrEmpty(derializeStr))
+                if (!string.IsNullOrEmpty(serializedObservation))
                 {
                     Android.Util.Log.Info(LOGFLOW, "Observation Detail On Create saved instance state not null");
-                    observation = JsonConvert.DeserializeObject<ObservationLog>(derializeStr);
+                    observation = JsonConvert.DeserializeObject<ObservationLog>(serializedObservation);
                     navigationIdToPopBackTo = savedInstanceState.GetInt(NAVIGATIONID);
 
                 }
 
 
-                string derializeStr2 = savedInstanceState.GetString(CASEDETAIL);
+                string serializedCase = savedInstanceState.GetString(CASEDETAIL);
 
-                if (!string.IsNullOrEmpty(derializeStr2))
+                if (!string.IsNullOrEmpty(serializedCase))
                 {
-                    currentCase = JsonConvert.DeserializeObject<Cases>(derializeStr2);
+                    currentCase = JsonConvert.DeserializeObject<Cases>(serializedCase);
                 }
             }
             Xamarin.Essentials.Platform.Init(Activity, savedInstanceState);
@@ -219,10 +219,10 @@ namespace LanleLio.Droid
 
         private void gotoVideo(VideoInfo videoInfo)
         {
-            Intent mainActivity = new Intent(this.Activity, typeof(VideoPlayerActivity));
+            Intent intent = new Intent(this.Activity, typeof(VideoPlayerActivity));
             string jsonText = JsonConvert.SerializeObject(videoInfo);
-            mainActivity.PutExtra(VideoPlayerActivity.OBSERVATIONVIDEOMODEL, jsonText);
-            this.StartActivity(mainActivity);
+            intent.PutExtra(VideoPlayerActivity.OBSERVATIONVIDEOMODEL, jsonText);
+            this.StartActivity(intent);
         }
 
         public static ObservationDetailFragment NewInstance(ObservationLog observationLog, Cases theCase, int navIdToPopback, bool fromObservationLog)
@@ -242,10 +242,10 @@ namespace LanleLio.Droid
                 }
 
             string jsonText = JsonConvert.SerializeObject(observationLog);
-            string jsonText2 = JsonConvert.SerializeObject(theCase);
+            string caseJson = JsonConvert.SerializeObject(theCase);
 
             args.PutString(OBSERVATIONDETAIL, jsonText);
-            args.PutString(CASEDETAIL, jsonText2);
+            args.PutString(CASEDETAIL, caseJson);
             args.PutInt(NAVIGATIONID, navIdToPopback);
 
             args.PutBoolean(FROMOBSERVATIONLOG, fromObservationLog);
@@ -261,20 +261,20 @@ namespace LanleLio.Droid
 
             if (savedInstanceState != null)
             {
-                string derializeStr = savedInstanceState.GetString(OBSERVATIONDETAIL);
-                string derializeStr2 = savedInstanceState.GetString(CASEDETAIL);
+                string serializedObservation = savedInstanceState.GetString(OBSERVATIONDETAIL);
+                string serializedCase = savedInstanceState.GetString(CASEDETAIL);
 
 
-                if (!string.IsNullOrEmpty(derializeStr))
+                if (!string.IsNullOrEmpty(serializedObservation))
                 {
                     Android.Util.Log.Info(LOGFLOW, "Observation Detail On Create saved instance state not null");
-                    observation = JsonConvert.DeserializeObject<ObservationLog>(derializeStr);
+                    observation = JsonConvert.DeserializeObject<ObservationLog>(serializedObservation);
 
                 }
 
-                if (!string.IsNullOrEmpty(derializeStr2))
+                if (!string.IsNullOrEmpty(serializedCase))
                 {
-                    currentCase = JsonConvert.DeserializeObject<Cases>(derializeStr2);
+                    currentCase = JsonConvert.DeserializeObject<Cases>(serializedCase);
                 }
                 navigationIdToPopBackTo = savedInstanceState.GetInt(NAVIGATIONID);
             }
@@ -320,7 +320,7 @@ namespace LanleLio.Droid
 
             mSuggestionForTakingPhotoTextview.Click += (object sender, EventArgs e) =>
             {
-                Intent mainActivity = new Intent(Activity, typeof(LocalWebviewActivity));
+                Intent intent = new Intent(Activity, typeof(LocalWebviewActivity));
 
                 string file = "suggestionphotographs.html";
 
@@ -341,9 +341,9 @@ namespace LanleLio.Droid
                     newUri = "file:///android_asset/html/English_" + file;
                 }
 
-                mainActivity.PutExtra(LocalWebviewActivity.PAGETOOPEN, newUri);
-                mainActivity.PutExtra(LocalWebviewActivity.PAGETITLE, Context.GetString(Resource.String.help_advice_photograph_title));
-                StartActivity(mainActivity);
+                intent.PutExtra(LocalWebviewActivity.PAGETOOPEN, newUri);
+                intent.PutExtra(LocalWebviewActivity.PAGETITLE, Context.GetString(Resource.String.help_advice_photograph_title));
+                StartActivity(intent);
             };
 
             mPhotoDeleteButton.Click += (object sender, EventArgs e) =>
@@ -521,7 +521,7 @@ namespace LanleLio.Droid
             mRegisterDetailsTitle = view.FindViewById<TextView>(Resource.Id.observation_detail_register_details_title);
             mChangeIcdCodeBtn = view.FindViewById<Button>(Resource.Id.observation_detail_change_observation_icd_code);
             mReferenceReadOnlyWrapper = view.FindViewById<LinearLayout>(Resource.Id.observation_detail_reference_wrapper_readonly);
-            mReferenceReadOnlyET = view.FindViewById<TextView>(Resource.Id.observation_detail_reference_readonly);
+            mReferenceReadOnly = view.FindViewById<TextView>(Resource.Id.observation_detail_reference_readonly);
 
             mEditingMessageWrapper = (LinearLayout)view.FindViewById(Resource.Id.observation_detail_editing_message_wrapper);
             mEditingMessage = (TextView)view.FindViewById(Resource.Id.observation_detail_editing_message);
@@ -577,7 +577,7 @@ namespace LanleLio.Droid
             mInvestigationsPostnatalOtherTitle = view.FindViewById<TextView>(Resource.Id.observation_detail_fennovo_investigationpostnatal_other_title);
             mTakePhotoIncludeConsentMessage = view.FindViewById<TextView>(Resource.Id.observation_detail_take_photo_consent_included_message);
 
-            List<string> tempHoldingList;
+            List<string> facilityNames;
             int selectedFacilityIndex = 0;
 
             if (GlobalClass.UsesExtraCaseFields(contributor.InstitutionCode) == true)
@@ -599,17 +599,17 @@ namespace LanleLio.Droid
                     e.Handled = false;
                 };
 
-                tempHoldingList = (from x in filteredFacilities
+                facilityNames = (from x in filteredFacilities
                                    select x.DeliveryFacility).ToList();
 
 
 
                 if (string.IsNullOrEmpty(currentCase.Facility))
                 {
-                    tempHoldingList.Insert(0, "");
+                    facilityNames.Insert(0, "");
                 }
 
-                facilityAdapter = new ArrayAdapter<string>(this.Context, Android.Resource.Layout.SimpleSpinnerItem, tempHoldingList);
+                facilityAdapter = new ArrayAdapter<string>(this.Context, Android.Resource.Layout.SimpleSpinnerItem, facilityNames);
                 facilityAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
                 mFacilitySpinner.Adapter = this.facilityAdapter;
 
@@ -1624,7 +1624,7 @@ namespace LanleLio.Droid
             mIcdCode.Text = observation.ObservationTitle + " (" + observation.ICDCode + ")";
             mMotherReferenceCodeET.Text = currentCase.MaternalId;
             mReference.Text = currentCase.CaseReference;
-            mReferenceReadOnlyET.Text = currentCase.CaseReference;
+            mReferenceReadOnly.Text = currentCase.CaseReference;
             mAge.Text = ((!string.IsNullOrEmpty(currentCase.CaseReference)) ? currentCase.AgeInDays.ToString() : "");
             mNotes.Text = observation.ObservationNote;
 
@@ -2158,8 +2158,6 @@ namespace LanleLio.Droid
                         var therow = mReferredDetailsWrapper.FindViewWithTag("referralrow_" + thisIndex.ToString());
                         if (therow != null)
                         {
-                            var textview = therow.FindViewById<EditText>(Resource.Id.observation_detail_fennovo_referral_details);
-                            var detailsOfReferralET2 = therow.FindViewById<EditText>(Resource.Id.observation_detail_fennovo_referral_date);
                             dateOfReferralET.Text = currentCase.Referrals[thisIndex].ReferralDate.Value.ToShortDateString();
 
                         }
@@ -2207,7 +2205,7 @@ namespace LanleLio.Droid
                 counsellingSpinner.ItemSelected += (object sender, AdapterView.ItemSelectedEventArgs ev) =>
                 {
                     var thisSpinner = (Spinner)sender;
-                    var thisIndex = Convert.ToInt32(((View)thisSpinner).Tag);
+                    var thisIndex = Convert.ToInt32(thisSpinner.Tag);
                     currentCase.CounsellingGivenBy[thisIndex].CounsellingGivenBy = (string)thisSpinner.SelectedItem;
                 };
 
@@ -2262,7 +2260,7 @@ namespace LanleLio.Droid
                 {
                     bool includesOtherText = false;
                     var thisSpinner = (Spinner)sender;
-                    var thisIndex = Convert.ToInt32(((View)thisSpinner).Tag);
+                    var thisIndex = Convert.ToInt32(thisSpinner.Tag);
                     currentCase.InvestigationsPrenatals[thisIndex].InvestigationPrenatal = (string)thisSpinner.SelectedItem;
 
                     if (currentCase.InvestigationsPrenatals != null)
@@ -2359,7 +2357,7 @@ namespace LanleLio.Droid
                 {
                     bool includesOtherText = false;
                     var thisSpinner = (Spinner)sender;
-                    var thisIndex = Convert.ToInt32(((View)thisSpinner).Tag);
+                    var thisIndex = Convert.ToInt32(thisSpinner.Tag);
                     currentCase.InvestigationsPostnatals[thisIndex].InvestigationPostnatal = (string)thisSpinner.SelectedItem;
 
                     if (currentCase.InvestigationsPostnatals != null)
@@ -2937,7 +2935,7 @@ namespace LanleLio.Droid
             }
 
 
-            var today = observation.Id;
+            var previousObservationId = observation.Id;
 
             observation = MainActivity.Database.SaveObservation(observation);
             if (observation.Id != 0)
@@ -2969,7 +2967,7 @@ namespace LanleLio.Droid
 
                 string message = "";
 
-                if (today != 0)
+                if (previousObservationId != 0)
                 {
                     message = Context.GetString(Resource.String.observation_detail_update_dialog_message);
                 }
@@ -3030,12 +3028,12 @@ namespace LanleLio.Droid
                     if (mFennovoWrapperDetailOfBabyLower2.Visibility == ViewStates.Gone)
                     {
                         mFennovoWrapperDetailOfBabyLower2.Visibility = ViewStates.Visible;
-                        mMaternalDetailsSectionArrow.Rotation = (float)180;
+                        mMaternalDetailsSectionArrow.Rotation = 180;
                     }
                     else
                     {
                         mFennovoWrapperDetailOfBabyLower2.Visibility = ViewStates.Gone;
-                        mMaternalDetailsSectionArrow.Rotation = (float)0;
+                        mMaternalDetailsSectionArrow.Rotation = 0;
                     }
                 }
                 else if (v == mClinicalOutcomeHeader || v == mClinicalOutcomeHeaderArrow)
@@ -3043,12 +3041,12 @@ namespace LanleLio.Droid
                     if (mFennovoWrapperDetailOfBabyLower3.Visibility == ViewStates.Gone)
                     {
                         mFennovoWrapperDetailOfBabyLower3.Visibility = ViewStates.Visible;
-                        mClinicalOutcomeHeaderArrow.Rotation = (float)180;
+                        mClinicalOutcomeHeaderArrow.Rotation = 180;
                     }
                     else
                     {
                         mFennovoWrapperDetailOfBabyLower3.Visibility = ViewStates.Gone;
-                        mClinicalOutcomeHeaderArrow.Rotation = (float)0;
+                        mClinicalOutcomeHeaderArrow.Rotation = 0;
                     }
                 }
                 else if (v == mRegisterDetailsChildTitle || v == mRegisterDetailsChildArrow)
@@ -3056,12 +3054,12 @@ namespace LanleLio.Droid
                     if (mFennovoWrapperDetailOfBabyLower.Visibility == ViewStates.Gone)
                     {
                         mFennovoWrapperDetailOfBabyLower.Visibility = ViewStates.Visible;
-                        mRegisterDetailsChildArrow.Rotation = (float)180;
+                        mRegisterDetailsChildArrow.Rotation = 180;
                     }
                     else
                     {
                         mFennovoWrapperDetailOfBabyLower.Visibility = ViewStates.Gone;
-                        mRegisterDetailsChildArrow.Rotation = (float)0;
+                        mRegisterDetailsChildArrow.Rotation = 0;
                     }
                 }
             }
@@ -3102,10 +3100,7 @@ namespace LanleLio.Droid
             {
                 foreach (ObservationImageData iddata in imageList)
                 {
-                    int a = currentLeft;
-                    var add = addByteDataToScrollView(iddata);
-
-                    currentLeft = a + await add;
+                    currentLeft += await addByteDataToScrollView(iddata);
                 }
             }
 
@@ -3216,7 +3211,7 @@ namespace LanleLio.Droid
 
 
                             var imageView = new ImageView(Activity);
-                            var imageView2 = imageView.LayoutParameters = new LinearLayout.LayoutParams(bitmapThumbSizeWidth, bitmapThumbSizeHeight);
+                            imageView.LayoutParameters = new LinearLayout.LayoutParams(bitmapThumbSizeWidth, bitmapThumbSizeHeight);
 
                             mPhotoDeleteButton.Tag = obsImg.Id;
                             mVideoPlayButton.Tag = obsImg.Id;
@@ -3272,7 +3267,6 @@ namespace LanleLio.Droid
 
                                 ObservationImageData obsImageDataToSave = new ObservationImageData();
 
-                                obsImageDataToSave = new ObservationImageData();
                                 obsImageDataToSave.FileName = System.IO.Path.GetFileName(App._file.AbsolutePath);
                                 obsImageDataToSave.ObservationLogUUID = observation.ObservationLogUUID;
                                 obsImageDataToSave.MimeType = "image/jpg";
@@ -3321,8 +3315,8 @@ namespace LanleLio.Droid
                                     }
                                 }
 
-                                int foundc = await addByteDataToScrollView(obsImageDataToSave);
-                                if (foundc == 1)
+                                int foundImageCount = await addByteDataToScrollView(obsImageDataToSave);
+                                if (foundImageCount == 1)
                                 {
                                     mHsv.Visibility = ViewStates.Visible;
                                 }
@@ -3352,9 +3346,9 @@ namespace LanleLio.Droid
                                 mediaScanIntent.SetData(path);
                                 Activity.SendBroadcast(mediaScanIntent);
                             }
-                            catch (Exception exceptionBlah)
+                            catch (Exception ex)
                             {
-                                Console.Out.WriteLine("media scan intent exception: " + exceptionBlah.Message);
+                                Console.Out.WriteLine("media scan intent exception: " + ex.Message);
                             }
 
                         }
@@ -3473,7 +3467,6 @@ namespace LanleLio.Droid
 
                         ObservationImageData obsImageDataToSave = new ObservationImageData();
 
-                        obsImageDataToSave = new ObservationImageData();
                         obsImageDataToSave.FileName = System.IO.Path.GetFileName(photoPath);
                         obsImageDataToSave.ObservationLogUUID = observation.ObservationLogUUID;
                         obsImageDataToSave.MimeType = "image/jpg";
@@ -3522,8 +3515,8 @@ namespace LanleLio.Droid
                             }
                         }
 
-                        int foundc = await addByteDataToScrollView(obsImageDataToSave);
-                        if (foundc == 1)
+                        int foundImageCount = await addByteDataToScrollView(obsImageDataToSave);
+                        if (foundImageCount == 1)
                         {
                             mHsv.Visibility = ViewStates.Visible;
                         }
@@ -3615,7 +3608,6 @@ namespace LanleLio.Droid
 
             ObservationImageData imgData = new ObservationImageData();
 
-            imgData = new ObservationImageData();
             imgData.FileName = observation.ObservationLogUUID.Replace("-","") + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" +video.FileName;
             imgData.ObservationLogUUID = observation.ObservationLogUUID;
             imgData.MimeType = video.ContentType;
@@ -3819,14 +3811,14 @@ namespace LanleLio.Droid
 
         private async Task GetCurrentPermissionAsync(int index)
         {
-            string thisP = PermissionsLocation[index];
-            if (Activity.CheckSelfPermission(thisP) == Android.Content.PM.Permission.Granted)
+            string permission = PermissionsLocation[index];
+            if (Activity.CheckSelfPermission(permission) == Android.Content.PM.Permission.Granted)
             {
                 await DoCurrentFunctionAsync(index);
             }
             else
             {
-                if (ShouldShowRequestPermissionRationale(thisP))
+                if (ShouldShowRequestPermissionRationale(permission))
                 {
                     Snackbar.Make(layout, permissionDeniedText[index],
                  Snackbar.LengthIndefinite).SetAction(Context.GetString(Resource.String.message_ok), new Action<View>(delegate (View obj)
@@ -3846,8 +3838,7 @@ namespace LanleLio.Droid
         public override async void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-            int tempRequestCode = requestCode;
-            switch (tempRequestCode)
+            switch (requestCode)
             {
                 case RequestCameraId:
                     {
@@ -3930,15 +3921,15 @@ namespace LanleLio.Droid
 
         private async Task GetCurrentPermissionCompatAsync(int index)
         {
-            string thisP = PermissionsLocation[index];
-            if (ContextCompat.CheckSelfPermission(Activity, thisP) == Android.Content.PM.Permission.Granted)
+            string permission = PermissionsLocation[index];
+            if (ContextCompat.CheckSelfPermission(Activity, permission) == Android.Content.PM.Permission.Granted)
             {
                 permissionStates[index] = true;
                 await DoCurrentFunctionAsync(index);
             }
             else
             {
-                if (ActivityCompat.ShouldShowRequestPermissionRationale(Activity, thisP))
+                if (ActivityCompat.ShouldShowRequestPermissionRationale(Activity, permission))
                 {
                     Snackbar.Make(layout, permissionDeniedText[index],
                  Snackbar.LengthIndefinite).SetAction("OK", new Action<View>(delegate (View obj)

@@ -53,17 +53,15 @@ namespace LanleLio.Droid
             Bundle bundle = new Bundle();
             bundle.PutString(CASEREFERENCE, casereference);
 
-            ObservationLogFragment mofl = new ObservationLogFragment { Arguments = bundle };
-            return mofl;
+            return new ObservationLogFragment { Arguments = bundle };
         }
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
 
-            var caseRef = Arguments;
-            if (caseRef != null)
+            if (Arguments != null)
             {
-                currentCase = MainActivity.Database.GetCase(caseRef.GetString(CASEREFERENCE));
+                currentCase = MainActivity.Database.GetCase(Arguments.GetString(CASEREFERENCE));
             }
 
         }
@@ -320,13 +318,13 @@ namespace LanleLio.Droid
 
         private void ShowLog(int logid)
         {
-            ObservationLog l = new ObservationLog();
+            ObservationLog observationLog = new ObservationLog();
             if (logid > 0)
             {
-                l = MainActivity.Database.GetObservationLog(logid);
+                observationLog = MainActivity.Database.GetObservationLog(logid);
             }
 
-            if (logid == 0 || l == null || (l != null && l.Id <= 0))
+            if (logid == 0 || observationLog == null || (observationLog != null && observationLog.Id <= 0))
             {
                 var dialog = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
                 dialog.SetTitle("Observation Log Error");
@@ -342,8 +340,8 @@ namespace LanleLio.Droid
 
             Intent intent = new Intent(this.Activity, typeof(ObservationDetailActivity));
 
-            var l2JSON = JsonConvert.SerializeObject(l);
-            intent.PutExtra(ObservationDetailActivity.OBSERVATIONLOGMODEL, l2JSON);
+            var observationLogJson = JsonConvert.SerializeObject(observationLog);
+            intent.PutExtra(ObservationDetailActivity.OBSERVATIONLOGMODEL, observationLogJson);
 
             // send the currennt case
             var currentCaseJSON = JsonConvert.SerializeObject(currentCase);
