@@ -185,14 +185,14 @@ namespace LanleLio.Droid
             var resutlText = haveYouConsideredStr.Replace("[", "").Replace("]", "");
 
             var start9Position = resutlText.IndexOf("#SYNDROMES", StringComparison.Ordinal);
-            var ytText3 = resutlText.Replace("#SYNDROMES#", "");
-            var end9Position = ytText3.IndexOf("#/SYNDROMES", StringComparison.Ordinal);
-            var ytText4 = ytText3.Replace("#/SYNDROMES#", "");
+            var consideredText1 = resutlText.Replace("#SYNDROMES#", "");
+            var end9Position = consideredText1.IndexOf("#/SYNDROMES", StringComparison.Ordinal);
+            var consideredText2 = consideredText1.Replace("#/SYNDROMES#", "");
 
-            var siupSpannable = new Android.Text.SpannableString(ytText4);
-            siupSpannable.SetSpan(new MyClickableSpan(this, "SYNDROMES"), start9Position, end9Position, Android.Text.SpanTypes.ExclusiveExclusive);
+            var consideredSpannable = new Android.Text.SpannableString(consideredText2);
+            consideredSpannable.SetSpan(new MyClickableSpan(this, "SYNDROMES"), start9Position, end9Position, Android.Text.SpanTypes.ExclusiveExclusive);
 
-            mhaveYouConsideredText.TextFormatted = siupSpannable;
+            mhaveYouConsideredText.TextFormatted = consideredSpannable;
 
             mHowToMeasureHeadLink.Click += (a, c) =>
             {
@@ -283,7 +283,7 @@ namespace LanleLio.Droid
                     var iCDImage = new ICDImage();
                     iCDImage.IDCode = "ID02";
                     iCDImage.ICDCode = "Q02";
-                    iCDImage.AnatomyId = 7;
+                    iCDImage.AnatomyId = (int)BodyPart.Head;
 
                     goToDetailsWithIcdCode(iCDImage);
                 }
@@ -310,7 +310,7 @@ namespace LanleLio.Droid
             //**IMAGES Section///
             List<ICDImage> iCDImages = new List<ICDImage>();
             var iCDImage1 = new ICDImage();
-            iCDImage1.AnatomyId = 7;
+            iCDImage1.AnatomyId = (int)BodyPart.Head;
             iCDImage1.Caption = "Fig 1: Baby with severe Microcephaly";
             iCDImage1.ICDCode = "Q02";
             iCDImage1.IDCode = "ID02";
@@ -319,7 +319,7 @@ namespace LanleLio.Droid
             iCDImages.Add(iCDImage1);
 
             var iCDImage2 = new ICDImage();
-            iCDImage2.AnatomyId = 7;
+            iCDImage2.AnatomyId = (int)BodyPart.Head;
             iCDImage2.Caption = "   Fig2:";
             iCDImage2.ICDCode = "Q02";
             iCDImage2.IDCode = "ID02";
@@ -399,7 +399,7 @@ namespace LanleLio.Droid
         {
             //create a fake iCDImg obj to hold the IDCode
             var iCDImage = new ICDImage();
-            iCDImage.AnatomyId = 50;
+            iCDImage.AnatomyId = (int)BodyPart.Other;
             iCDImage.Caption = "";
             iCDImage.ICDCode = "";
             iCDImage.IDCode = link;

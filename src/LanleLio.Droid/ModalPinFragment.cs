@@ -45,8 +45,7 @@ namespace LanleLio.Droid
         public object PassedInObject;
         public static ModalPinFragment NewInstance()
         {
-            var frag1 = new ModalPinFragment { Arguments = new Bundle() };
-            return frag1;
+            return new ModalPinFragment { Arguments = new Bundle() };
         }
 
         public string PinString
@@ -186,9 +185,9 @@ namespace LanleLio.Droid
             {
                 Dismiss();
                 GlobalClass.CurrentContributor = new Contributor();
-                var profileSelectActivity = new Intent(Activity, typeof(RegisterLoginActivity));
-                profileSelectActivity.PutExtra(RegisterFragment.LOCALCONTRIBUTORUUID, GlobalClass.CurrentContributor.LocalContributorUUID);
-                StartActivity(profileSelectActivity);
+                var registerIntent = new Intent(Activity, typeof(RegisterLoginActivity));
+                registerIntent.PutExtra(RegisterFragment.LOCALCONTRIBUTORUUID, GlobalClass.CurrentContributor.LocalContributorUUID);
+                StartActivity(registerIntent);
             };
 
             mGoBtn.Visibility = ViewStates.Visible;
@@ -213,9 +212,9 @@ namespace LanleLio.Droid
                 {
                     Dismiss();
                     GlobalClass.CurrentContributor = new Contributor();
-                    var profileSelectActivity = new Intent(Activity, typeof(RegisterLoginActivity));
-                    profileSelectActivity.PutExtra(RegisterFragment.LOCALCONTRIBUTORUUID, GlobalClass.CurrentContributor.LocalContributorUUID);
-                    StartActivity(profileSelectActivity);
+                    var registerIntent = new Intent(Activity, typeof(RegisterLoginActivity));
+                    registerIntent.PutExtra(RegisterFragment.LOCALCONTRIBUTORUUID, GlobalClass.CurrentContributor.LocalContributorUUID);
+                    StartActivity(registerIntent);
 
                     return;
                 }

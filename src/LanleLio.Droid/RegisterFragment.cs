@@ -217,10 +217,10 @@ namespace LanleLio.Droid
                 {
                     this.mContributorPin4Et.ClearFocus();
                     InputMethodManager imm = (InputMethodManager)Activity.GetSystemService(Context.InputMethodService);
-                    var temp = this.mContributorPin4Et.WindowToken;
-                    if (temp != null)
+                    var windowToken = this.mContributorPin4Et.WindowToken;
+                    if (windowToken != null)
                     {
-                        imm.HideSoftInputFromWindow(temp, 0);
+                        imm.HideSoftInputFromWindow(windowToken, 0);
                     }
                 }
             };
@@ -431,7 +431,7 @@ namespace LanleLio.Droid
                 firstTimeCheckingCentres = false;
 
 
-                var centreM = new CentreManager(GlobalClass.BaseWebApiURLDomain(instCodeToSearch), GlobalClass.AppUUID.ToString());
+                var centreM = new CentreManager(GlobalClass.BaseWebApiURLDomain(instCodeToSearch), GlobalClass.AppUUID);
                 centreM.GetOnlineCentresDelegateCallback = setupCentersCallback;
                await centreM.CheckUpdateCentres(MainActivity.Database, ins, instCodeToSearch);
             }
@@ -579,7 +579,7 @@ namespace LanleLio.Droid
         async Task GetCurrentPermissionCompatAsync(int index)
         {
 
-            if (ContextCompat.CheckSelfPermission(Activity, PermissionsLocation[index]) == (int)Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(Activity, PermissionsLocation[index]) == Permission.Granted)
             {
                 permissionStates[index] = true;
                 await DoCurrentFunctionAsync(index);
@@ -850,10 +850,10 @@ namespace LanleLio.Droid
                             string finalUrl = GlobalClass.PREApiString(contributor.InstitutionCode) + "/api/Register";
 
                             
-                            Double doubleDouble = 0;
-                            if (Double.TryParse(MainActivity.Database.GetAppInfo().AppVersion, NumberStyles.Any, new CultureInfo("en-US"), out doubleDouble))
+                            Double appVersion = 0;
+                            if (Double.TryParse(MainActivity.Database.GetAppInfo().AppVersion, NumberStyles.Any, new CultureInfo("en-US"), out appVersion))
                             {
-                                contributor.AppVersion = doubleDouble;
+                                contributor.AppVersion = appVersion;
                             }
                                 
                             string serializedJsonContributor = JsonConvert.SerializeObject(contributor);
@@ -889,26 +889,26 @@ namespace LanleLio.Droid
                             }
                             else if (resp.StatusCode == System.Net.HttpStatusCode.OK)
                             {
-                                Dictionary<string,string> deserializedOnlinePickedUpAndSavedCases = JsonConvert.DeserializeObject<Dictionary<string,string>>(await resp.Content.ReadAsStringAsync());
+                                Dictionary<string,string> registrationResponse = JsonConvert.DeserializeObject<Dictionary<string,string>>(await resp.Content.ReadAsStringAsync());
 
-                                if (deserializedOnlinePickedUpAndSavedCases != null)
+                                if (registrationResponse != null)
                                 {
-                                    if (deserializedOnlinePickedUpAndSavedCases.ContainsKey("ErrorMessage") && deserializedOnlinePickedUpAndSavedCases["ErrorMessage"] != null)
+                                    if (registrationResponse.ContainsKey("ErrorMessage") && registrationResponse["ErrorMessage"] != null)
                                     {
-                                        errorMessage = deserializedOnlinePickedUpAndSavedCases["ErrorMessage"].ToString();
+                                        errorMessage = registrationResponse["ErrorMessage"];
                                     }
 
-                                    if (deserializedOnlinePickedUpAndSavedCases.ContainsKey("IsSuccess") && deserializedOnlinePickedUpAndSavedCases["IsSuccess"] != null)
+                                    if (registrationResponse.ContainsKey("IsSuccess") && registrationResponse["IsSuccess"] != null)
                                     {
-                                        isSuccess = deserializedOnlinePickedUpAndSavedCases["IsSuccess"].ToString() == "true" ? true : false;
+                                        isSuccess = registrationResponse["IsSuccess"] == "true";
                                     }
 
                                     if (isSuccess)
                                     {
                                         Guid outputU = Guid.Empty;
-                                        if (deserializedOnlinePickedUpAndSavedCases.ContainsKey("ContributorUserAppU")  && deserializedOnlinePickedUpAndSavedCases["ContributorUserAppU"] != null)
+                                        if (registrationResponse.ContainsKey("ContributorUserAppU")  && registrationResponse["ContributorUserAppU"] != null)
                                         {
-                                            outputU = new Guid(deserializedOnlinePickedUpAndSavedCases["ContributorUserAppU"]);
+                                            outputU = new Guid(registrationResponse["ContributorUserAppU"]);
                                             if(outputU != Guid.Empty)
                                             {
                                                 contributor.UserAppTokenU = outputU.ToString();
@@ -916,9 +916,9 @@ namespace LanleLio.Droid
                                         }
 
                                         Guid outputP = Guid.Empty;
-                                        if (deserializedOnlinePickedUpAndSavedCases.ContainsKey("ContributorUserAppP") && deserializedOnlinePickedUpAndSavedCases["ContributorUserAppP"] != null)
+                                        if (registrationResponse.ContainsKey("ContributorUserAppP") && registrationResponse["ContributorUserAppP"] != null)
                                         {
-                                            outputP = new Guid(deserializedOnlinePickedUpAndSavedCases["ContributorUserAppP"]);
+                                            outputP = new Guid(registrationResponse["ContributorUserAppP"]);
                                             if (outputP != Guid.Empty)
                                             {
                                                 contributor.UserAppTokenP = outputP.ToString();
@@ -926,16 +926,16 @@ namespace LanleLio.Droid
                                         }
 
                                         Guid outputC = Guid.Empty;
-                                        if (deserializedOnlinePickedUpAndSavedCases.ContainsKey("OnlineContributorUUID") && deserializedOnlinePickedUpAndSavedCases["OnlineContributorUUID"] != null)
+                                        if (registrationResponse.ContainsKey("OnlineContributorUUID") && registrationResponse["OnlineContributorUUID"] != null)
                                         {
-                                            outputC = new Guid(deserializedOnlinePickedUpAndSavedCases["OnlineContributorUUID"]);
+                                            outputC = new Guid(registrationResponse["OnlineContributorUUID"]);
                                             contributor.OnlineContributorUUID = outputC.ToString();
                                         }
 
                                         Guid outputI = Guid.Empty;
-                                        if (deserializedOnlinePickedUpAndSavedCases.ContainsKey("InstitutionUUID") && deserializedOnlinePickedUpAndSavedCases["InstitutionUUID"] != null)
+                                        if (registrationResponse.ContainsKey("InstitutionUUID") && registrationResponse["InstitutionUUID"] != null)
                                         {
-                                            outputI = new Guid(deserializedOnlinePickedUpAndSavedCases["InstitutionUUID"]);
+                                            outputI = new Guid(registrationResponse["InstitutionUUID"]);
                                             contributor.InstitutionUUID = outputI.ToString();
                                         }
                                         
@@ -1014,10 +1014,10 @@ namespace LanleLio.Droid
                                 }
                             }
                         }
-                        catch (Exception content)
+                        catch (Exception ex)
                         {
                             //nothing
-                            errorMessage = errorMessage + "App Exception: " + content.Message;
+                            errorMessage = errorMessage + "App Exception: " + ex.Message;
                         }
                     }
                 }

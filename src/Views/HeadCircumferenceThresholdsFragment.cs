@@ -69,16 +69,16 @@ namespace LanleLio.Droid
 
         private class MyClickableSpan : ClickableSpan
         {
-            HeadCircumferenceThresholdsFragment microFrag;
+            HeadCircumferenceThresholdsFragment thresholdsFrag;
             string link = "";
             public MyClickableSpan(HeadCircumferenceThresholdsFragment callingFrag,string linkText)
             {
                 link = linkText;
-                microFrag = callingFrag;
+                thresholdsFrag = callingFrag;
             }
             public override void OnClick(View widget)
             {
-                microFrag.SpanClick(link);
+                thresholdsFrag.SpanClick(link);
             }
             public override void UpdateDrawState(TextPaint ds)
             {
