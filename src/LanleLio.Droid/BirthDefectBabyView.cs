@@ -237,16 +237,16 @@ namespace LanleLio.Droid
 
 					if (icdCodeValid)
 					{
-						var newProbDef = new Intent(Activity, typeof(ObservationDetailActivity));
+						var intent = new Intent(Activity, typeof(ObservationDetailActivity));
 
 						var observationLogModel = JsonConvert.SerializeObject(new ObservationLog()
 						{
 							ICDCode = "Other",
 							IDCode = "IDOther",
-							ParentAnatomyId = 50,
+							ParentAnatomyId = (int)BodyPart.Other,
 							ObservationTitle = "Other",
 						});
-						newProbDef.PutExtra(ObservationDetailActivity.OBSERVATIONLOGMODEL, observationLogModel);
+						intent.PutExtra(ObservationDetailActivity.OBSERVATIONLOGMODEL, observationLogModel);
 						if (GlobalClass.CurrentCase != null &&
 						    GlobalClass.IsCurrentContributorValid)
 						{
@@ -255,8 +255,8 @@ namespace LanleLio.Droid
 						}
 
 						var caseSerialized = JsonConvert.SerializeObject(GlobalClass.CurrentCase);
-						newProbDef.PutExtra(ObservationDetailActivity.CASEMODEL, caseSerialized);
-						StartActivity(newProbDef);
+						intent.PutExtra(ObservationDetailActivity.CASEMODEL, caseSerialized);
+						StartActivity(intent);
 					}
 					else 
 					{
@@ -300,14 +300,14 @@ namespace LanleLio.Droid
 
 			var conf = Bitmap.Config.Argb8888;
 
-			Bitmap imgFemale = null;
+			Bitmap newbornImage = null;
 			if (frontMode)
 			{
-				imgFemale = BitmapFactory.DecodeResource(Resources, Resource.Drawable.newborn_front);
+				newbornImage = BitmapFactory.DecodeResource(Resources, Resource.Drawable.newborn_front);
 			}
 			else 
 			{
-				imgFemale = BitmapFactory.DecodeResource(Resources, Resource.Drawable.newborn_back);
+				newbornImage = BitmapFactory.DecodeResource(Resources, Resource.Drawable.newborn_back);
 			}
 
 			if (bitmapMaster == null)
@@ -320,7 +320,7 @@ namespace LanleLio.Droid
 				canvasMaster = new Canvas(bitmapMaster);
 			}
 
-			canvasMaster.DrawBitmap(imgFemale, 0, 0, null);
+			canvasMaster.DrawBitmap(newbornImage, 0, 0, null);
 
 			if (bitmapDrawingPane == null)
 			{
@@ -355,7 +355,7 @@ namespace LanleLio.Droid
 			//draw the final result to our original bitmap
 			finalizeDrawing();
 
-			imgFemale.Dispose();
+			newbornImage.Dispose();
 		}
 
 		private void addRectToView(String name, CGRect rect, bool highlight)
@@ -383,7 +383,7 @@ namespace LanleLio.Droid
 		private AnatomyFeature withinBodyPart(CGPoint touchPoint) 
 		{
 			AnatomyFeature anatomyFeature = new AnatomyFeature();
-			BodyPart torW = BodyPart.None; 
+			BodyPart bodyPart = BodyPart.None; 
 
 			System.Console.WriteLine("touch x " + touchPoint.X.ToString() + "     Y " + touchPoint.Y.ToString());
 	
@@ -391,67 +391,67 @@ namespace LanleLio.Droid
 			{
 				if (withinBounds(touchPoint, abdomen))
 				{
-					torW = BodyPart.Abdomen;
+					bodyPart = BodyPart.Abdomen;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/abdomen.jpg";
 					anatomyFeature.Name = "Abdomen";
 				}
 				else if (withinBounds(touchPoint, chest))
 				{
-					torW = BodyPart.ChestWall;
+					bodyPart = BodyPart.ChestWall;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/chestwall.jpg";
 					anatomyFeature.Name = "Chest Wall";
 				}
 				else if (withinBounds(touchPoint, leftEarAndEye))
 				{
-					torW = BodyPart.EarAndEye;
+					bodyPart = BodyPart.EarAndEye;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/leftear.jpg";
 					anatomyFeature.Name = "Eyes and Ears";
 				}
 				else if (withinBounds(touchPoint, rightEarAndEye))
 				{
-					torW = BodyPart.EarAndEye;
+					bodyPart = BodyPart.EarAndEye;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/rightear.jpg";
 					anatomyFeature.Name = "Eyes and Ears";
 				}
 				else if (withinBounds(touchPoint, genitourinary))
 				{
-					torW = BodyPart.Genitourinay;
+					bodyPart = BodyPart.Genitourinay;
 					anatomyFeature.BodyPartImageResource = "placeholder.png";
 					anatomyFeature.Name = "Genitourinary";
 				}
 				else if (withinBounds(touchPoint, headRect))
 				{
-					torW = BodyPart.Head;
+					bodyPart = BodyPart.Head;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/head.jpg";
 					anatomyFeature.Name = "Head";
 				}
 				else if (withinBounds(touchPoint, leftLeg))
 				{
-					torW = BodyPart.LowerLimb;
+					bodyPart = BodyPart.LowerLimb;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/leftleg.jpg";
 					anatomyFeature.Name = "Lower Limbs";
 				}
 				else if (withinBounds(touchPoint, rightLeg))
 				{
-					torW = BodyPart.LowerLimb;
+					bodyPart = BodyPart.LowerLimb;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/rightleg.jpg";
 					anatomyFeature.Name = "Lower Limbs";
 				}
 				else if (withinBounds(touchPoint, noseAndMouth))
 				{
-					torW = BodyPart.NoseAndMouth;
+					bodyPart = BodyPart.NoseAndMouth;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/mouth.jpg";
 					anatomyFeature.Name = "Nose and Mouth";
 				}
 				else if (withinBounds(touchPoint, leftArm))
 				{
-					torW = BodyPart.UpperLimb;
+					bodyPart = BodyPart.UpperLimb;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/leftarm.jpg";
 					anatomyFeature.Name = "Upper Limbs";
 				}
 				else if (withinBounds(touchPoint, rightArm))
 				{
-					torW = BodyPart.UpperLimb;
+					bodyPart = BodyPart.UpperLimb;
 					anatomyFeature.BodyPartImageResource = "anatomyfeature/rightarm.jpg";
 					anatomyFeature.Name = "Upper Limbs";
 				}
@@ -465,18 +465,18 @@ namespace LanleLio.Droid
 			{
 				if (withinBounds(touchPoint, anus))
 				{
-					torW = BodyPart.Anus;
+					bodyPart = BodyPart.Anus;
 					anatomyFeature.BodyPartImageResource = "placeholder.png";
 					anatomyFeature.Name = "Anus";
 				}
 				else if (withinBounds(touchPoint, neckAndBack))
 				{
-					torW = BodyPart.NeckAndBack;
+					bodyPart = BodyPart.NeckAndBack;
 					anatomyFeature.BodyPartImageResource = "placeholder.png";
 					anatomyFeature.Name = "Neck and Back";
 				}
 			}
-			anatomyFeature.BodyPart = torW;
+			anatomyFeature.BodyPart = bodyPart;
 			return anatomyFeature;
 		}
 

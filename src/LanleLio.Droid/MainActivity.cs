@@ -144,34 +144,34 @@ namespace LanleLio.Droid
 
                     try
                     {
-                        Database.CreateCommand("DROP TABLE Pathways", new object[0]).ExecuteNonQuery();
+                        Database.CreateCommand("DROP TABLE Pathways").ExecuteNonQuery();
                     }
                     catch (Exception ex) { string msg = ex.Message; }
 
                     try
                     {
-                        Database.CreateCommand("DROP TABLE ICDCodeImages", new object[0]).ExecuteNonQuery();
+                        Database.CreateCommand("DROP TABLE ICDCodeImages").ExecuteNonQuery();
                     }
                     catch (Exception ex) { string msg = ex.Message; }
 
                     try
                     {
-                        Database.CreateCommand("DROP TABLE DocumentCheckListMinor", new object[0]).ExecuteNonQuery();
+                        Database.CreateCommand("DROP TABLE DocumentCheckListMinor").ExecuteNonQuery();
                     }
                     catch (Exception ex) { string msg = ex.Message; }
 
                     try
                     {
-                        Database.CreateCommand("DROP TABLE DocumentCheckListMajor", new object[0]).ExecuteNonQuery();
+                        Database.CreateCommand("DROP TABLE DocumentCheckListMajor").ExecuteNonQuery();
                     }
                     catch (Exception ex) { string msg = ex.Message; }
 
-                    Database.CreateCommand("DELETE FROM ICDCodes", new object[0]).ExecuteNonQuery();
-                    Database.CreateCommand("DELETE FROM ICDImage", new object[0]).ExecuteNonQuery();
-                    Database.CreateCommand("DELETE FROM ICDAssociatedCode", new object[0]).ExecuteNonQuery();
-                    Database.CreateCommand("DELETE FROM ICDDescriptionLinkToCode", new object[0]).ExecuteNonQuery();
-                    Database.CreateCommand("DELETE FROM DescriptionTranslation", new object[0]).ExecuteNonQuery();
-                    Database.CreateCommand("DELETE FROM DocumentCheckListSimple", new object[0]).ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM ICDCodes").ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM ICDImage").ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM ICDAssociatedCode").ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM ICDDescriptionLinkToCode").ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM DescriptionTranslation").ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM DocumentCheckListSimple").ExecuteNonQuery();
                     
                     Database.InsertAll(jsonContent.ICDCodeList);
                     Database.InsertAll(jsonContent.ICDImageList);
@@ -186,7 +186,7 @@ namespace LanleLio.Droid
                     var path = "validcodes2.json";
                     List<ValidCodes> jsonContent;
 
-                    Database.CreateCommand("DELETE FROM ValidCodes", new object[0]).ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM ValidCodes").ExecuteNonQuery();
                     using (System.IO.TextReader tr = new System.IO.StreamReader(Application.Context.Assets.Open(path)))
                     {
                         var source = tr.ReadToEnd();
@@ -200,7 +200,7 @@ namespace LanleLio.Droid
                     var path = "translations.json";
                     List<TranslationTable> jsonContent;
 
-                    Database.CreateCommand("DELETE FROM TranslationTable", new object[0]).ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM TranslationTable").ExecuteNonQuery();
                     using (System.IO.TextReader tr = new StreamReader(Android.App.Application.Context.Assets.Open(path)))
                     {
                         var source = tr.ReadToEnd();
@@ -214,7 +214,7 @@ namespace LanleLio.Droid
                     var path = "Videos.json";
                     List<VideoInfo> jsonContent;
 
-                    Database.CreateCommand("DELETE FROM Videos", new object[0]).ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM Videos").ExecuteNonQuery();
                     using (System.IO.TextReader tr = new System.IO.StreamReader(Android.App.Application.Context.Assets.Open(path)))
                     {
                         var source = tr.ReadToEnd();
@@ -225,7 +225,7 @@ namespace LanleLio.Droid
 
                 if (resetAppInfo)
                 {
-                    Database.CreateCommand("DELETE FROM AppInfo", new object[0]).ExecuteNonQuery();
+                    Database.CreateCommand("DELETE FROM AppInfo").ExecuteNonQuery();
                     AppInfo info = new AppInfo();
                     info.DbVersion = 49;
                     info.AppVersion = "2.38";

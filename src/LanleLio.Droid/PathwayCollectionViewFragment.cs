@@ -95,7 +95,7 @@ namespace LanleLio.Droid
             // http://stackoverflow.com/questions/16767804/removing-space-between-gridview-columns
             var columns = 3;
             var numberOfSpaces = columns * 10;
-            var columnWidth = (metrics.WidthPixels - numberOfSpaces - 20) / 3;
+            var columnWidth = (metrics.WidthPixels - numberOfSpaces - 20) / columns;
 
             pathways = new List<PathwayImage>();
 
@@ -103,7 +103,7 @@ namespace LanleLio.Droid
 
             for (var i = 0; i < images.Count; i++)
             {
-                PathwayImage p = new PathwayImage(images[i], (double)columnWidth, (double)columnWidth);
+                PathwayImage p = new PathwayImage(images[i], columnWidth, columnWidth);
                 if (images[i].ICDImageName != "")
                 {
                     p.ImageResource = images[i].ICDImageName;

@@ -39,8 +39,6 @@ namespace LanleLio.Droid
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.MainTabLayout);
 
-            FindViewById(Resource.Id.toolbar);
-
             var toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
             if (toolbar != null)
             {
@@ -69,13 +67,13 @@ namespace LanleLio.Droid
 
                 AndroidX.Fragment.App.FragmentTransaction fragmentTransaction = SupportFragmentManager.BeginTransaction();
                 fragmentTransaction.AddToBackStack(null);
-                var b = 0;
+                var topBackStackEntryId = 0;
                 if (SupportFragmentManager.BackStackEntryCount > 0)
                 {
-                    b = SupportFragmentManager.GetBackStackEntryAt(SupportFragmentManager.BackStackEntryCount - 1).Id;
+                    topBackStackEntryId = SupportFragmentManager.GetBackStackEntryAt(SupportFragmentManager.BackStackEntryCount - 1).Id;
                 }
 
-                var syndromeFragment = ZikaAnomaliesAssociatedWithFetalDetailFragment.newInstance(b);
+                var syndromeFragment = ZikaAnomaliesAssociatedWithFetalDetailFragment.newInstance(topBackStackEntryId);
                 fragmentTransaction.Replace(Resource.Id.frameLayoutContainer, syndromeFragment, "SYNDROME");
                 fragmentTransaction.AddToBackStack(null);
                 fragmentTransaction.Commit();
@@ -98,19 +96,19 @@ namespace LanleLio.Droid
                 switch (id)
                 {
                     case Resource.Id.navigation_babies:
-                        var b = 0;
+                        var topBackStackEntryId = 0;
                         if (SupportFragmentManager.BackStackEntryCount > 0)
                         {
-                            b = SupportFragmentManager.GetBackStackEntryAt(SupportFragmentManager.BackStackEntryCount - 1).Id;
+                            topBackStackEntryId = SupportFragmentManager.GetBackStackEntryAt(SupportFragmentManager.BackStackEntryCount - 1).Id;
                         }
                         if (birthDefectBabyFragment == null)
                         {
-                            birthDefectBabyFragment = BirthDefectBabyView.NewInstance(b);
+                            birthDefectBabyFragment = BirthDefectBabyView.NewInstance(topBackStackEntryId);
                             birthDefectInstance = birthDefectBabyFragment;
                         }
                         if (birthDefectInstance == null)
                         {
-                            birthDefectInstance = BirthDefectBabyView.NewInstance(b);
+                            birthDefectInstance = BirthDefectBabyView.NewInstance(topBackStackEntryId);
                         }
                         fragment = birthDefectBabyFragment;
                         tag = "BIRTHDEFECT";
@@ -119,7 +117,7 @@ namespace LanleLio.Droid
                     case Resource.Id.navigation_biology:
                         if (SupportFragmentManager.BackStackEntryCount > 0)
                         {
-                            b = SupportFragmentManager.GetBackStackEntryAt(SupportFragmentManager.BackStackEntryCount - 1).Id;
+                            topBackStackEntryId = SupportFragmentManager.GetBackStackEntryAt(SupportFragmentManager.BackStackEntryCount - 1).Id;
                         }
                         if (congenitalZikaSyndromeFragment == null)
                         {

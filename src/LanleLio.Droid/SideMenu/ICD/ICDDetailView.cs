@@ -423,12 +423,10 @@ namespace LanleLio.Droid
 				mReferenceLabel.SetText(referenceStr, TextView.BufferType.Normal);
 			}
 
-			var icdAssociatedCodeSpinner = icdCodesForSpinner.ToArray();
-
 			var spinnerAdapter = new ArrayAdapter<string>(
 				Context,
 				Android.Resource.Layout.SimpleSpinnerItem,
-				icdAssociatedCodeSpinner
+				icdCodesForSpinner.ToArray()
 			);
 			spinnerAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
 
