@@ -120,7 +120,7 @@ namespace LanleLio.Droid
             }
             // Create and show the dialog.
             ModalPinFragment modalpin = ModalPinFragment.NewInstance();
-            modalpin.goToNextStageCallback = new GoToNextStageDelegate(goToRegisterContributor);
+            modalpin.goToNextStageCallback = goToRegisterContributor;
             modalpin.Show(tran, "dialog");
         }
 

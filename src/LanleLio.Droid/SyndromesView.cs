@@ -49,8 +49,7 @@ namespace LanleLio.Droid
 
         public static SyndromesView NewInstance()
         {
-            var syndromesFragment = new SyndromesView { Arguments = new Bundle() };
-            return syndromesFragment;
+            return new SyndromesView { Arguments = new Bundle() };
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -123,7 +122,7 @@ namespace LanleLio.Droid
                 var pimage         = new PathwayImage();
                 pimage.IdCode      = "ID77";
                 pimage.ICDCode     = "Q77";
-                pimage.AnatomyId   = 08;
+                pimage.AnatomyId   = 8;
                 goToIcdDetail(pimage);
             };
 
@@ -185,7 +184,7 @@ namespace LanleLio.Droid
                 var pimage = new PathwayImage();
                 pimage.IdCode = "IDP35.8-P37.8";
                 pimage.ICDCode = "P35.8-P37.8";
-                pimage.AnatomyId = 50;
+                pimage.AnatomyId = (int)BodyPart.Other;
                 goToIcdDetail(pimage);
             };
 
@@ -209,7 +208,7 @@ namespace LanleLio.Droid
                 var pimage = new PathwayImage();
                 pimage.IdCode = "IDP35.1";
                 pimage.ICDCode = "P35.1";
-                pimage.AnatomyId = 50;
+                pimage.AnatomyId = (int)BodyPart.Other;
                 goToIcdDetail(pimage);
             };
 
@@ -217,7 +216,7 @@ namespace LanleLio.Droid
                 var pimage = new PathwayImage();
                 pimage.IdCode = "IDA50.9";
                 pimage.ICDCode = "A50.9";
-                pimage.AnatomyId = 50;
+                pimage.AnatomyId = (int)BodyPart.Other;
                 goToIcdDetail(pimage);
             };
 
@@ -225,7 +224,7 @@ namespace LanleLio.Droid
                 var pimage = new PathwayImage();
                 pimage.IdCode = "IDP37.1";
                 pimage.ICDCode = "P37.1";
-                pimage.AnatomyId = 50;
+                pimage.AnatomyId = (int)BodyPart.Other;
                 goToIcdDetail(pimage);
             };
 
@@ -304,21 +303,21 @@ namespace LanleLio.Droid
                 {
                     icdDetailFragment = ZikaDetailFragment.newInstance(0);
 
-                    FragmentTransaction nexticdDetailView = FragmentManager.BeginTransaction();
-                    nexticdDetailView.Replace(Resource.Id.content_frame, icdDetailFragment);
+                    FragmentTransaction transaction = FragmentManager.BeginTransaction();
+                    transaction.Replace(Resource.Id.content_frame, icdDetailFragment);
                     ((MainTabActivity)Activity).syndromeInstance = icdDetailFragment;
-                    nexticdDetailView.AddToBackStack(null);
-                    nexticdDetailView.Commit();
+                    transaction.AddToBackStack(null);
+                    transaction.Commit();
                 }
                 else
                 {
                     icdDetailFragment = ICDDetailView.newInstance(pimage.IdCode, 0);
 
-                    FragmentTransaction nexticdDetailView = FragmentManager.BeginTransaction();
-                    nexticdDetailView.Replace(Resource.Id.content_frame, icdDetailFragment);
+                    FragmentTransaction transaction = FragmentManager.BeginTransaction();
+                    transaction.Replace(Resource.Id.content_frame, icdDetailFragment);
                     ((MainTabActivity)Activity).syndromeInstance = icdDetailFragment;
-                    nexticdDetailView.AddToBackStack(null);
-                    nexticdDetailView.Commit();
+                    transaction.AddToBackStack(null);
+                    transaction.Commit();
                 }
 
                 

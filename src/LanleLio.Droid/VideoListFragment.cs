@@ -52,8 +52,7 @@ namespace LanleLio.Droid
         // Method that creates new Instance of the Videolist fragment
         public static VideoListFragment NewInstance()
         {
-            var videoListFragment = new VideoListFragment { Arguments = new Bundle() };
-            return videoListFragment;
+            return new VideoListFragment { Arguments = new Bundle() };
         }
 
         // Fires when the fragment is created in the view
@@ -79,14 +78,14 @@ namespace LanleLio.Droid
             if (videos == null)
                 videos = new List<VideoInfo>();
 
-            int cntarr = 0;
+            int notDownloadedCount = 0;
             foreach (var video in videos)
             {
                 if (!video.LocalFileExists)
                 {
-                    cntarr++;
+                    notDownloadedCount++;
                 }
-                homanyDownloaded = videos.Count - cntarr;
+                homanyDownloaded = videos.Count - notDownloadedCount;
                 outOfHowMany = videos.Count;
             }
 
@@ -209,20 +208,20 @@ namespace LanleLio.Droid
         /// <param name="videoInfo">The video info.</param>
         void gotoVideo(VideoInfo videoInfo)
         {
-            FragmentTransaction nextvideoView = FragmentManager.BeginTransaction();
+            FragmentTransaction transaction = FragmentManager.BeginTransaction();
 
             //Adds to the back stack so that when user navigates back they go back to the right page
 
-            nextvideoView.AddToBackStack(null);
+            transaction.AddToBackStack(null);
 
             // Get instance of the video player but pass it the video info so that it can get details about the
             // video it needs to play
             var videoPlayerInstance = VideoPlayerFragment.newInstance(videoInfo, navigationIdToPopBackTo);
 
-            nextvideoView.Replace(Resource.Id.content_frame, videoPlayerInstance);
+            transaction.Replace(Resource.Id.content_frame, videoPlayerInstance);
             ((MainTabActivity)Activity).videoInstance = videoPlayerInstance;
-            nextvideoView.AddToBackStack(null);
-            nextvideoView.Commit();
+            transaction.AddToBackStack(null);
+            transaction.Commit();
         }
 
         // Event handler for web client download completed
@@ -258,18 +257,18 @@ namespace LanleLio.Droid
             adapterList.NotifyDataSetChanged();
 
             bool foundnext = false;
-            int videoIdapi = 0;
+            int nextVideoId = 0;
 
-            int cnthere = 0;
+            int notDownloadedCount = 0;
             foreach (VideoInfo video in adapterList.Items)
             {
                 if (!video.LocalFileExists)
                 {
-                    videoIdapi = video.VideoId;
+                    nextVideoId = video.VideoId;
                     foundnext = true;
-                    cnthere++;
+                    notDownloadedCount++;
                 }
-                homanyDownloaded = adapterList.Items.Count - cnthere;
+                homanyDownloaded = adapterList.Items.Count - notDownloadedCount;
                 outOfHowMany     = adapterList.Items.Count;
             }
 
@@ -281,8 +280,8 @@ namespace LanleLio.Droid
             if (downloadall == "true")
             {
                 // Onto the next video then
-                if (foundnext && videoIdapi > 0 && e.Error == null && !e.Cancelled)
-                    setWebClientDownload(videoIdapi, downloadall);
+                if (foundnext && nextVideoId > 0 && e.Error == null && !e.Cancelled)
+                    setWebClientDownload(nextVideoId, downloadall);
                 else
                     mDownloadAllBtn.Enabled = true;
             }

@@ -41,9 +41,9 @@ namespace LanleLio.Droid
         {
             var args = new Bundle();
             args.PutInt(NAVIGATIONID, navIdToPopback);
-            ZikaDetailFragment pinFrag = new ZikaDetailFragment();
-            pinFrag.Arguments = args;
-            return pinFrag;
+            ZikaDetailFragment fragment = new ZikaDetailFragment();
+            fragment.Arguments = args;
+            return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
@@ -71,10 +71,9 @@ namespace LanleLio.Droid
 
 
 
-        string linkStr = "<a href=\"http://apps.who.int/iris/bitstream/handle/10665/255718/9789241512718-eng.pdf?sequence=1\">http://apps.who.int/iris/bitstream/handle/10665/255718/9789241512718-eng.pdf?sequence=1</a>";
-            linkStr = "<a href=\"http://apps.who.int/iris/bitstream/handle/10665/255718/9789241512718-eng.pdf?sequence=1\">http://apps.who.int/iris/bitstream/handle/10665/255718/9789241512718-eng.pdf?sequence=1</a>";
+            string linkStr = "<a href=\"http://apps.who.int/iris/bitstream/handle/10665/255718/9789241512718-eng.pdf?sequence=1\">http://apps.who.int/iris/bitstream/handle/10665/255718/9789241512718-eng.pdf?sequence=1</a>";
             mWhoLink.Text = linkStr;  //set as string not in strings.xml so doesn't get overwritten by translation service
-            mcdcLink.Text = "<a href=\"https://wwwn.cdc.gov/nndss/conditions/zika/case-definition/2016/06\">https://wwwn.cdc.gov/nndss/conditions/zika/case-definition/2016/06</a>"; ;
+            mcdcLink.Text = "<a href=\"https://wwwn.cdc.gov/nndss/conditions/zika/case-definition/2016/06\">https://wwwn.cdc.gov/nndss/conditions/zika/case-definition/2016/06</a>";
 
 
             string strXml = Context.Resources.GetString(Resource.String.czsText2);
@@ -284,25 +283,25 @@ namespace LanleLio.Droid
 
             if (iCDImage.IDCode == "ANOMALIESASSOCIATEDWITHZIKAINFECTION")
             {
-                Fragment microcephalyFrag = ZikaAnomaliesAssociatedWithFetalDetailFragment.newInstance(navigationIdToPopBackTo);
-                fragTransaction.Replace(Resource.Id.fragmentContainer, microcephalyFrag);
-                ((MainTabActivity)Activity).syndromeInstance = microcephalyFrag;
+                Fragment zikaFragment = ZikaAnomaliesAssociatedWithFetalDetailFragment.newInstance(navigationIdToPopBackTo);
+                fragTransaction.Replace(Resource.Id.fragmentContainer, zikaFragment);
+                ((MainTabActivity)Activity).syndromeInstance = zikaFragment;
                 fragTransaction.AddToBackStack(null);
                 fragTransaction.Commit();
             }
             else if (iCDImage.IDCode == "EVIDENCEOFZIKAINFECTION")
             {
-                Fragment microcephalyFrag = ZikaMaternalOrFetalDetailFragment.newInstance(navigationIdToPopBackTo);
-                fragTransaction.Replace(Resource.Id.fragmentContainer, microcephalyFrag);
-                ((MainTabActivity)Activity).syndromeInstance = microcephalyFrag;
+                Fragment zikaFragment = ZikaMaternalOrFetalDetailFragment.newInstance(navigationIdToPopBackTo);
+                fragTransaction.Replace(Resource.Id.fragmentContainer, zikaFragment);
+                ((MainTabActivity)Activity).syndromeInstance = zikaFragment;
                 fragTransaction.AddToBackStack(null);
                 fragTransaction.Commit();
             }
             else if (iCDImage.IDCode == "EXCLUDEOTHERPOTENTIALCAUSESZIKA")
             {
-                Fragment microcephalyFrag = ZikaOtherCausesFragment.newInstance(navigationIdToPopBackTo);
-                fragTransaction.Replace(Resource.Id.fragmentContainer, microcephalyFrag);
-                ((MainTabActivity)Activity).syndromeInstance = microcephalyFrag;
+                Fragment zikaFragment = ZikaOtherCausesFragment.newInstance(navigationIdToPopBackTo);
+                fragTransaction.Replace(Resource.Id.fragmentContainer, zikaFragment);
+                ((MainTabActivity)Activity).syndromeInstance = zikaFragment;
                 fragTransaction.AddToBackStack(null);
                 fragTransaction.Commit();
             }

@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Text;
-using AndroidX.Fragment.App;
 
 namespace LanleLio.Droid
 {
@@ -162,16 +161,16 @@ namespace LanleLio.Droid
 			}
 			else
 			{
-				var fm = this.FragmentManager.BeginTransaction();
+				var ft = this.FragmentManager.BeginTransaction();
 				var prev = this.FragmentManager.FindFragmentByTag("dialog");
 				if (prev != null)
 				{
-					fm.Remove(prev);
+					ft.Remove(prev);
 				}
 				ModalPinFragment md = ModalPinFragment.NewInstance();
 				md.goToNextStageCallback += goToNextStage;
 				md.PassedInObject = iCDImage;
-				md.Show(fm, "dialog");
+				md.Show(ft, "dialog");
 			}
 		}
 

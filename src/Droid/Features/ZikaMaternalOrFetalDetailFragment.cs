@@ -68,7 +68,7 @@ namespace LanleLio.Droid
 			link = "<a href=\"http://iris.paho.org/xmlui/bitstream/handle/123456789/49518/9789275120194_eng.pdf?sequence=1&isAllowed=y\">http://iris.paho.org/xmlui/bitstream/handle/123456789/49518/9789275120194_eng.pdf?sequence=1&isAllowed=y</a>";
 			mLaboratoryLink.Text = link;
 			#pragma warning disable 0618
-			mLaboratoryLink.TextFormatted = Html.FromHtml (link) as Java.Lang.ICharSequence;
+			mLaboratoryLink.TextFormatted = Html.FromHtml (link);
 			mLaboratoryLink.SetTextSize (ComplexUnitType.Dip, 16);
 			mLaboratoryLink.MovementMethod = LinkMovementMethod.Instance;
 			#pragma warning restore 0618
@@ -124,15 +124,15 @@ namespace LanleLio.Droid
 						if(GlobalClass.IsCurrentContributorValid) {
 							this.goToNextStage(null);
 						} else {
-							var fm = this.FragmentManager.BeginTransaction();
+							var ft = this.FragmentManager.BeginTransaction();
 							var prev = this.FragmentManager.FindFragmentByTag("dialog");
 							if (prev != null)
 							{
-								fm.Remove(prev);
+								ft.Remove(prev);
 							}
 							ModalPinFragment md = ModalPinFragment.NewInstance();
 							md.goToNextStageCallback += this.goToNextStage;
-							md.Show(fm, "dialog");
+							md.Show(ft, "dialog");
 						}
 					} else { //Display a message to the user that says suspected or confirmed infection needs to be selected
 						var alert = new AndroidX.AppCompat.App.AlertDialog.Builder (this.Activity);
@@ -190,17 +190,17 @@ namespace LanleLio.Droid
 					observationLog.ObservationNote = note;
 				}
 
-				Intent activity = new Intent (this.Activity, typeof (ObservationDetailActivity));
+				Intent intent = new Intent (this.Activity, typeof (ObservationDetailActivity));
 				string payload = Newtonsoft.Json.JsonConvert.SerializeObject (observationLog);
-				activity.PutExtra (ObservationDetailActivity.OBSERVATIONLOGMODEL, payload);
+				intent.PutExtra (ObservationDetailActivity.OBSERVATIONLOGMODEL, payload);
 
 				if (GlobalClass.CurrentCase != null && GlobalClass.IsCurrentContributorValid && GlobalClass.CurrentCase.CaseGUID == System.Guid.Empty) {
 					GlobalClass.CurrentCase.LocalContributorGuid = GlobalClass.CurrentContributor.LocalContributorGUID;
 				} 
-				string payload2 = Newtonsoft.Json.JsonConvert.SerializeObject (GlobalClass.CurrentCase);
-				activity.PutExtra (ObservationDetailActivity.CASEMODEL, payload2);
+				string casePayload = Newtonsoft.Json.JsonConvert.SerializeObject (GlobalClass.CurrentCase);
+				intent.PutExtra (ObservationDetailActivity.CASEMODEL, casePayload);
 
-				StartActivity (activity);
+				StartActivity (intent);
 
 			} else {
 				var alert = new AndroidX.AppCompat.App.AlertDialog.Builder (this.Activity);

@@ -156,7 +156,7 @@ namespace LanleLio.Droid
 
 		public void SpanClick(string link, int bodyPart){
 			ICDImage iCDImage = new ICDImage();
-			iCDImage.AnatomyId = (int)bodyPart;
+			iCDImage.AnatomyId = bodyPart;
 			iCDImage.Caption = "";
 			iCDImage.ICDCode = "";
 			iCDImage.IDCode = link;
@@ -166,16 +166,16 @@ namespace LanleLio.Droid
 			if (GlobalClass.IsCurrentContributorValid) {
 				this.goToDetailsWithIcdCode(iCDImage);
 			} else {
-				var fm = this.FragmentManager.BeginTransaction();
+				var ft = this.FragmentManager.BeginTransaction();
 				var prev = this.FragmentManager.FindFragmentByTag("dialog");
 				if (prev != null)
 				{
-					fm.Remove(prev);
+					ft.Remove(prev);
 				}
 				ModalPinFragment md = ModalPinFragment.NewInstance();
 				md.goToNextStageCallback += goToNextStage;
 				md.PassedInObject = iCDImage;
-				md.Show(fm, "dialog");
+				md.Show(ft, "dialog");
 			}
 		}
 
@@ -187,16 +187,16 @@ namespace LanleLio.Droid
 			}
 			else
 			{
-				var fm = this.FragmentManager.BeginTransaction();
+				var ft = this.FragmentManager.BeginTransaction();
 				var prev = this.FragmentManager.FindFragmentByTag("dialog");
 				if (prev != null)
 				{
-					fm.Remove(prev);
+					ft.Remove(prev);
 				}
 				ModalPinFragment md = ModalPinFragment.NewInstance();
 				md.goToNextStageCallback += goToNextStage;
 				md.PassedInObject = iCDImage;
-				md.Show(fm, "dialog");
+				md.Show(ft, "dialog");
 			}
 		}
 
